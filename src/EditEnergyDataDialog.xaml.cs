@@ -1,4 +1,3 @@
-using PMTracer.AutoTools.Common.DBExt;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -58,7 +57,7 @@ namespace RenriTor.ExportRawDataTools
                 scsb.DataSource = _dataFileName;
                 using (var conn = new System.Data.SqlServerCe.SqlCeConnection(scsb.ConnectionString))
                 {
-                    using (var pmtData = new PMTracer.ImportExportDataFile(conn))
+                    using (var pmtData = new PMTracer.AutoTools.Common.ImportExportDataFile(conn))
                     {
                         // The file is checked for a database before any table is queried.
                         if (pmtData.DatabaseExists()) {
@@ -146,7 +145,7 @@ namespace RenriTor.ExportRawDataTools
             System.Data.SqlServerCe.SqlCeConnection conn = new System.Data.SqlServerCe.SqlCeConnection();
             conn.ConnectionString = scsb.ConnectionString;
 
-            using (var pmtData = new PMTracer.ImportExportDataFile(conn))
+            using (var pmtData = new PMTracer.AutoTools.Common.ImportExportDataFile(conn))
             {
                 if (pmtData.DatabaseExists())
                 {

@@ -10,6 +10,14 @@ namespace RenriTor.ExportRawDataTools
         Scan,
         Sailing,
     }
+    /// <summary>
+    /// The angle that EditDataDialog rewrites: heading for horizontal scans, pitch for vertical ones.
+    /// </summary>
+    public enum EditScanType
+    {
+        Heading,
+        Pitch,
+    }
     public enum RenriTorAccessingStates
     {
         /// <summary>

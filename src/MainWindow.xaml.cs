@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using PMTMX;
-using PMTracer.CalCore;
-using DaldaRen.Tools;
 using System.Windows.Controls.Primitives;
-using AutoTools;
 using RenriTor.ExportRawDataTools.DataExport;
 using RenriTor.ExportRawDataTools.DataQualityControl;
-using RenriTor.ExportRawDataTools.DataTramnsfer;
 
 namespace RenriTor.ExportRawDataTools
 {

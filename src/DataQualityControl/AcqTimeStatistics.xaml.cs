@@ -5,9 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using LidarWare.Tools;
-using RenriTor.ExportRawDataTools.AVORSUtilities;
-using LidarWare.Tools.Utilities;
-using LidarWare.CSharpUtilities;
 using RenriTor.ExportRawDataTools.Properties;
 using PMTMX;
 

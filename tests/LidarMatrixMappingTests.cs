@@ -1,0 +1,48 @@
+using System.Data.Linq.Mapping;
+using System.Linq;
+using RenriTor.ExportRawDataTools;
+using Xunit;
+
+namespace ExportRawDataTools.Tests
+{
+    public class LidarMatrixMappingTests
+    {
+        /// <summary>
+        /// The data migration queries RawDatas and inserts copies of every column; the context's
+        /// tables must map with their keys, and the associations must resolve.
+        /// </summary>
+        [Fact]
+        public void MigrationTablesMapWithTheirKeysAndAssociations()
+        {
+            using (var context = new LidarMatrixDBDataContext())
+            {
+                Assert.NotNull(context.RawDatas);
+                Assert.NotNull(context.LUCs);
+                Assert.NotNull(context.LUCAlgrithmParams);
+                Assert.NotNull(context.ScanRecords);
+                Assert.NotNull(context.BookMarks);
+                MetaModel mapping = context.Mapping;
+
+                MetaType raw = mapping.GetMetaType(typeof(RawData));
+                Assert.Equal("dbo.RawDatas", raw.Table.TableName);
+                Assert.Equal(new[] { "acquiredFrom", "acquiredAt" }, raw.IdentityMembers.Select(m => m.Name));
+                var columns = raw.PersistentDataMembers.Where(m => !m.IsAssociation).Select(m => m.Name);
+                var properties = typeof(RawData).GetProperties().Select(p => p.Name).Except(new[] { "RawData1", "RawData2" });
+                Assert.Equal(properties.OrderBy(n => n), columns.OrderBy(n => n));
+                Assert.All(raw.Associations, a => Assert.Equal(new[] { "acquiredFrom", "acquiredAt" }, a.OtherKey.Select(k => k.Name)));
+                Assert.Single(raw.Associations, a => a.IsForeignKey);
+
+                Assert.Equal(new[] { "ID" }, mapping.GetMetaType(typeof(LUC)).IdentityMembers.Select(m => m.Name));
+                MetaAssociation toParams = mapping.GetMetaType(typeof(LUC)).Associations.Single();
+                Assert.Equal(typeof(LUCAlgrithmParam), toParams.OtherType.Type);
+                Assert.Equal("LUCID", toParams.OtherKey.Single().Name);
+                MetaAssociation toLuc = mapping.GetMetaType(typeof(LUCAlgrithmParam)).Associations.Single();
+                Assert.True(toLuc.IsForeignKey);
+                Assert.Equal("ID", toLuc.OtherKey.Single().Name);
+
+                Assert.Equal(new[] { "acquiredFrom", "startAt" }, mapping.GetMetaType(typeof(ScanRecord)).IdentityMembers.Select(m => m.Name));
+                Assert.Equal(new[] { "id" }, mapping.GetMetaType(typeof(BookMark)).IdentityMembers.Select(m => m.Name));
+            }
+        }
+    }
+}
