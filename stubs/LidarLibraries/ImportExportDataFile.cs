@@ -95,30 +95,34 @@ namespace PMTracer.AutoTools.Common
     /// </summary>
     public class DataFileTable<T> : IQueryable<T>, IDataFileTable
     {
+        private readonly string _name;
         private readonly List<T> _rows = new List<T>();
         private readonly IQueryable<T> _query;
+        private int _written;
+        private bool _handedOut;
 
         internal DataFileTable(string name)
         {
-            Name = name;
+            _name = name;
             _query = _rows.AsQueryable();
         }
 
-        public string Name { get; private set; }
-        public Type RowType { get { return typeof(T); } }
-        public IList Rows { get { return _rows; } }
-        public int Written { get; set; }
-        public bool HandedOut { get; set; }
+        string IDataFileTable.Name { get { return _name; } }
+        Type IDataFileTable.RowType { get { return typeof(T); } }
+        IList IDataFileTable.Rows { get { return _rows; } }
+        int IDataFileTable.Written { get { return _written; } set { _written = value; } }
+        bool IDataFileTable.HandedOut { get { return _handedOut; } set { _handedOut = value; } }
+
         public Type ElementType { get { return typeof(T); } }
 
         public Expression Expression
         {
-            get { HandedOut = true; return _query.Expression; }
+            get { _handedOut = true; return _query.Expression; }
         }
 
         public IQueryProvider Provider
         {
-            get { HandedOut = true; return _query.Provider; }
+            get { _handedOut = true; return _query.Provider; }
         }
 
         public void InsertOnSubmit(T row)
@@ -128,7 +132,7 @@ namespace PMTracer.AutoTools.Common
 
         public IEnumerator<T> GetEnumerator()
         {
-            HandedOut = true;
+            _handedOut = true;
             return _rows.GetEnumerator();
         }
 
