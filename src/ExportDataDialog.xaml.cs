@@ -1090,9 +1090,8 @@ namespace RenriTor.ExportRawDataTools
             var channel1PolarityMode = BitConverter.GetBytes((ushort)(1));
             Array.Copy(channel1PolarityMode, 0, buffer, 58, channel1PolarityMode.Length);
 
-            // The cast binds to data.Resolution, not to the product, so the result is an int and
-            // GetBytes returns 4 bytes here.
-            var channel1BinWidth = BitConverter.GetBytes((ushort)data.Resolution * 100);
+            // The bin width is written in centimetres as 2 bytes, so 7.5 m becomes 750.
+            var channel1BinWidth = BitConverter.GetBytes((ushort)(data.Resolution * 100));
             Array.Copy(channel1BinWidth, 0, buffer, 60, channel1BinWidth.Length);
 
             var channel1MethFlag = BitConverter.GetBytes((int)(600));
@@ -1116,7 +1115,7 @@ namespace RenriTor.ExportRawDataTools
             var channel2PolarityMode = BitConverter.GetBytes((ushort)(2));
             Array.Copy(channel2PolarityMode, 0, buffer, 74, channel2PolarityMode.Length);
 
-            var channel2BinWidth = BitConverter.GetBytes((ushort)data.Resolution * 100);
+            var channel2BinWidth = BitConverter.GetBytes((ushort)(data.Resolution * 100));
             Array.Copy(channel2BinWidth, 0, buffer, 76, channel2BinWidth.Length);
 
             var channel2MethFlag = BitConverter.GetBytes((int)(600));

@@ -125,6 +125,12 @@ namespace RenriTor.ExportRawDataTools
             string name = "数据修正";
             AddDocument(name, dialog);
         }
+        private void BtnEditEnergyData_Click(object sender, RoutedEventArgs e)
+        {
+            EditEnergyDataDialog dialog = new EditEnergyDataDialog();
+            string name = "修正能量数据";
+            AddDocument(name, dialog);
+        }
         private void BtnBinDataTransfer_Click(object sender, RoutedEventArgs e)
         {
             TransferBinFilesDialog dialog = new TransferBinFilesDialog();
@@ -156,6 +162,13 @@ namespace RenriTor.ExportRawDataTools
         {
             ExportQCInfoPanel dialog = new ExportQCInfoPanel();
             string name = "导出质控数据";
+            AddDocument(name, dialog);
+        }
+
+        private void BtnLidarPositionAnalyst_Click(object sender, RoutedEventArgs e)
+        {
+            LidarPositionAnalystPanel dialog = new LidarPositionAnalystPanel();
+            string name = "设备位置分析";
             AddDocument(name, dialog);
         }
         /// <summary>
@@ -241,6 +254,9 @@ namespace RenriTor.ExportRawDataTools
                 case "DataEdit":
                     menu.Click += BtnDataEdit_Click;
                     break;
+                case "EditEnergyData":
+                    menu.Click += BtnEditEnergyData_Click;
+                    break;
                 case "BinDataTransfer":
                     menu.Click += BtnBinDataTransfer_Click;
                     break;
@@ -255,6 +271,9 @@ namespace RenriTor.ExportRawDataTools
                     break;
                 case "ExportQCInfo":
                     menu.Click += BtnExportQCInfo_Click;
+                    break;
+                case "LidarPositionAnalyst":
+                    menu.Click += BtnLidarPositionAnalyst_Click;
                     break;
             }
         }
@@ -337,6 +356,9 @@ namespace RenriTor.ExportRawDataTools
                 case "DataEdit":
                     tree.MouseDoubleClick += BtnDataEdit_Click;
                     break;
+                case "EditEnergyData":
+                    tree.MouseDoubleClick += BtnEditEnergyData_Click;
+                    break;
                 case "BinDataTransfer":
                     tree.MouseDoubleClick += BtnBinDataTransfer_Click;
                     break;
@@ -351,6 +373,9 @@ namespace RenriTor.ExportRawDataTools
                     break;
                 case "ExportQCInfo":
                     tree.MouseDoubleClick += BtnExportQCInfo_Click;
+                    break;
+                case "LidarPositionAnalyst":
+                    tree.MouseDoubleClick += BtnLidarPositionAnalyst_Click;
                     break;
             }
         }

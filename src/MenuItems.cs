@@ -82,6 +82,8 @@ namespace RenriTor.ExportRawDataTools
             #region 数据修正
 
             CommonItem itemDataEdit = CreateLeafItem("DataEdit", "数据修正", null);
+
+            CommonItem itemEditEnergyData = CreateLeafItem("EditEnergyData", "修正能量数据", null);
             #endregion
 
             //数据转换
@@ -106,14 +108,16 @@ namespace RenriTor.ExportRawDataTools
 
             CommonItem itemExportQCInfo = CreateLeafItem("ExportQCInfo", "导出质控数据", itemDataQC);
 
-            itemDataQC.Children = new List<CommonItem>() { itemDataStatistics, itemAcqTimeStatistics, itemExportQCInfo };
+            CommonItem itemLidarPosition = CreateLeafItem("LidarPositionAnalyst", "设备位置分析", itemDataQC);
+
+            itemDataQC.Children = new List<CommonItem>() { itemDataStatistics, itemAcqTimeStatistics, itemExportQCInfo, itemLidarPosition };
 
 
             #endregion
 
-            // Data correction is a root leaf with no children, while the other three roots are
-            // parents.
-            return new List<CommonItem>() { itemdataExport, itemDataEdit, itemDataTransfer, itemDataQC };
+            // The two data corrections are root leaves with no children, while the other three
+            // roots are parents.
+            return new List<CommonItem>() { itemdataExport, itemDataEdit, itemEditEnergyData, itemDataTransfer, itemDataQC };
         }
     }
 }

@@ -1,5 +1,8 @@
+using System;
 using System.Data.Linq.Mapping;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using RenriTor.ExportRawDataTools;
 using Xunit;
 
@@ -42,6 +45,30 @@ namespace ExportRawDataTools.Tests
 
                 Assert.Equal(new[] { "acquiredFrom", "startAt" }, mapping.GetMetaType(typeof(ScanRecord)).IdentityMembers.Select(m => m.Name));
                 Assert.Equal(new[] { "id" }, mapping.GetMetaType(typeof(BookMark)).IdentityMembers.Select(m => m.Name));
+            }
+        }
+
+        /// <summary>
+        /// lidar_matrix.sql must create every mapped table with each mapped column in its mapped
+        /// type and the mapped primary key, or the migration fails against a new database.
+        /// </summary>
+        [Fact]
+        public void SchemaScriptCreatesEveryMappedTableWithItsColumnsAndKey()
+        {
+            string script = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lidar_matrix.sql"));
+            using (var context = new LidarMatrixDBDataContext())
+            {
+                foreach (MetaTable table in context.Mapping.GetTables())
+                {
+                    string create = "CREATE TABLE " + table.TableName + " (";
+                    Assert.Contains(create, script);
+                    string body = script.Substring(script.IndexOf(create));
+                    body = body.Substring(0, body.IndexOf(");"));
+                    var columns = table.RowType.PersistentDataMembers.Where(m => !m.IsAssociation).ToArray();
+                    Assert.Equal(columns.Length, Regex.Matches(body, "^    (?!CONSTRAINT )\\w+ ", RegexOptions.Multiline).Count);
+                    Assert.All(columns, m => Assert.Contains("    " + m.MappedName + " " + m.DbType + ",", body));
+                    Assert.Contains("PRIMARY KEY (" + string.Join(", ", table.RowType.IdentityMembers.Select(m => m.MappedName)) + ")", body);
+                }
             }
         }
     }

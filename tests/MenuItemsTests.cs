@@ -24,6 +24,20 @@ namespace ExportRawDataTools.Tests
 
             Assert.Equal(leafNames, CaseLabels(window, "AddMenuHandler"));
             Assert.Equal(leafNames, CaseLabels(window, "AddTreeHandler"));
+
+            // The energy correction stands beside 数据修正, the position analysis under 数据质控.
+            var roots = MenuItems.GetMenuItems();
+            Assert.Equal(new[] { "DataEdit", "EditEnergyData" }, roots.Where(r => !r.HasChild).Select(r => r.ItemName));
+            Assert.Equal("DataQC", leaves.Single(l => l.ItemName == "LidarPositionAnalyst").Parent.ItemName);
+            AssertOpens(window, "EditEnergyData", "EditEnergyDataDialog");
+            AssertOpens(window, "LidarPositionAnalyst", "LidarPositionAnalystPanel");
+        }
+
+        private static void AssertOpens(string window, string leaf, string panel)
+        {
+            string handler = Regex.Match(window, "case \"" + leaf + "\":\\s*menu\\.Click \\+= (\\w+);").Groups[1].Value;
+            string body = window.Substring(window.IndexOf("void " + handler + "("));
+            Assert.Contains("new " + panel + "()", body.Substring(0, body.IndexOf("}")));
         }
 
         private static void CollectLeaves(List<CommonItem> items, CommonItem parent, List<CommonItem> leaves)

@@ -197,12 +197,12 @@ namespace RenriTor.ExportRawDataTools.DataExport
             for (int i = 0; i < list.Length; i++)
             {
                 // Holds the text from the previous iteration so AppendOrUpdate can swap in the new
-                // count. index is shared across windows by ref, so the counter keeps rising across
-                // days.
+                // count; the first record of the migration appends the line. index is shared
+                // across windows by ref, so the counter keeps rising across days.
                 progress = string.Format("正在导入数据: {0}", index);
                 index++;
                 string p = string.Format("正在导入数据: {0}", index);
-                AppendOrUpdate(progress, p);
+                AppendOrUpdate(index == 1 ? string.Empty : progress, p);
                 // Copies every field except acquiredFrom, which is changed to the destination
                 // device; the source rows are left untouched.
                 RawData raw = new RawData

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using LidarWare.Tools;
 using PMTMX;
 
 namespace RenriTor.ExportRawDataTools.DataQualityControl
@@ -50,12 +51,41 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
             if (!dtpStart.SelectedDate.HasValue || !dtpEnd.SelectedDate.HasValue)
                 return;
 
+            // Connects again, as the statistics panels do, because an earlier connection test is
+            // not remembered.
+            if (_client.Connect() != 0)
+            {
+                MessageBox.Show("需要用户信息登录云端");
+                return;
+            }
+            if (!_client.Client.AccessPMTByDevName(txtHost.Text, (int)DataAccessControlType.Full).HasValue)
+            {
+                MessageBox.Show("设备名称不在列表中");
+                return;
+            }
+            // The end date is included up to its last record.
+            DateTime start = dtpStart.SelectedDate.Value;
+            DateTime end = dtpEnd.SelectedDate.Value.AddDays(1);
+            lstPosition.Items.Clear();
+
             System.Threading.ParameterizedThreadStart ts = new System.Threading.ParameterizedThreadStart((param) =>
             {
+                // Records come in time order; a line is added for the first record and for every
+                // record whose position differs from the one before it.
+                GeoLocation last = null;
+                LidarRawData data;
+                _client.Client.BeginQueryData(start, end);
+                while ((data = _client.Client.GetNextData()) != null)
+                {
+                    if (last != null && last.Latitude == data.Location.Latitude && last.Longitude == data.Location.Longitude)
+                        continue;
+                    last = data.Location;
+                    string line = string.Format("{0}: ({1}, {2})", data.AcquiredAt.ToString("yyyy-MM-dd HH:mm:ss"), last.Latitude, last.Longitude);
+                    Dispatcher.BeginInvoke(new Action(() => lstPosition.Items.Add(line)));
+                }
             });
 
-            // The thread is created but never started, so the analysis does not run.
-            new System.Threading.Thread(ts);
+            new System.Threading.Thread(ts).Start();
         }
         #endregion
     }
