@@ -29,10 +29,20 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
         /// </summary>
         private void btnConnect_Click(object sender, RoutedEventArgs e)
         {
+            if (ConnectDevice())
+                MessageBox.Show("设备连接成功");
+        }
+
+        /// <summary>
+        /// Connects to the cloud and opens the device named in txtHost; a failure is shown and
+        /// gives false.
+        /// </summary>
+        private bool ConnectDevice()
+        {
             if (_client.Connect() != 0)
             {
                 MessageBox.Show("需要用户信息登录云端");
-                return;
+                return false;
             }
 
             // Reads the text box directly; this panel has no bound device name property.
@@ -40,9 +50,9 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
             if (!unitID.HasValue)
             {
                 MessageBox.Show("设备名称不在列表中");
-                return;
+                return false;
             }
-            MessageBox.Show("设备连接成功");
+            return true;
         }
 
         private void btnDo_Click(object sender, RoutedEventArgs e)
@@ -53,16 +63,8 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
 
             // Connects again, as the statistics panels do, because an earlier connection test is
             // not remembered.
-            if (_client.Connect() != 0)
-            {
-                MessageBox.Show("需要用户信息登录云端");
+            if (!ConnectDevice())
                 return;
-            }
-            if (!_client.Client.AccessPMTByDevName(txtHost.Text, (int)DataAccessControlType.Full).HasValue)
-            {
-                MessageBox.Show("设备名称不在列表中");
-                return;
-            }
             // The end date is included up to its last record.
             DateTime start = dtpStart.SelectedDate.Value;
             DateTime end = dtpEnd.SelectedDate.Value.AddDays(1);
