@@ -1,5 +1,6 @@
 // Stand-in for the maker's PMTracer.AutoTools.Common.ExportFileBuilderEx (not available): each call
-// writes one text file, the record's metadata as a header, then one row per range bin.
+// writes one text file, the record's metadata as a header, then one row per range bin; a
+// BackgroundCorrected file has each profile's background subtracted.
 using System;
 using System.Data.Linq;
 using System.IO;
@@ -58,7 +59,8 @@ namespace PMTracer.AutoTools.Common
             bool csv = fileType == ExportFileType.CSV;
             string separator = csv ? "," : " ";
             var names = dataTypes.Select(GetDataTypeAbbreviationName).ToArray();
-            var profiles = results.Select((result, i) => ToValues(dataTypes[i], result)).ToArray();
+            var profiles = results.Select((result, i) => ToValues(dataTypes[i], result))
+                .Select(p => fileType == ExportFileType.BackgroundCorrected ? LessBackground(p) : p).ToArray();
             string file = Path.Combine(path, string.Format("{0}_{1:yyyyMMddHHmmss}.{2}", string.Join("-", names), acquiredAt, csv ? "csv" : "txt"));
             using (var writer = new StreamWriter(file, false))
             {
@@ -75,6 +77,15 @@ namespace PMTracer.AutoTools.Common
                     writer.WriteLine(string.Join(separator, new[] { ((bin + 1) * binWidth).ToString() }.Concat(row)));
                 }
             }
+        }
+
+        /// <summary>
+        /// The profile less its background, the mean of its farthest tenth of bins.
+        /// </summary>
+        private static double[] LessBackground(double[] profile)
+        {
+            double background = profile.Skip(profile.Length - Math.Max(1, profile.Length / 10)).Average();
+            return profile.Select(v => v - background).ToArray();
         }
 
         /// <summary>

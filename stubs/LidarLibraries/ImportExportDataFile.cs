@@ -86,7 +86,7 @@ namespace PMTracer.AutoTools.Common
         IList Rows { get; }
         /// <summary>How many rows of Rows are in the file.</summary>
         int Written { get; set; }
-        /// <summary>Rows were handed out, and so may have changed, since the file was written.</summary>
+        /// <summary>Rows were handed out, and so may change, since the file was read.</summary>
         bool HandedOut { get; set; }
     }
 
@@ -192,8 +192,8 @@ namespace PMTracer.AutoTools.Common
         }
 
         /// <summary>
-        /// Appends the inserted rows; the whole file is written again when rows were handed out
-        /// since the last write, so that changed rows are saved too.
+        /// Appends the inserted rows; the whole file is written again once rows were handed out,
+        /// so that changed rows are saved too, at this and every later call.
         /// </summary>
         public void SubmitChanges()
         {
@@ -208,7 +208,6 @@ namespace PMTracer.AutoTools.Common
                 for (int i = whole ? 0 : table.Written; i < table.Rows.Count; i++)
                     lines.Add(table.Name + "\t" + JsonConvert.SerializeObject(table.Rows[i]));
                 table.Written = table.Rows.Count;
-                table.HandedOut = false;
             }
             if (whole)
                 File.WriteAllLines(_fileName, lines);

@@ -96,6 +96,8 @@ namespace PMTMX
         private readonly string _folder;
         private DataFileSource _device;
         private IEnumerator<LidarRawData> _records;
+        private IEnumerator<Tuple<DateTime, LidarRawData[]>> _computed;
+        private int _spatialResolution;
 
         internal MXServiceClient(string folder)
         {
@@ -153,42 +155,73 @@ namespace PMTMX
 
         /// <summary>
         /// Stand-in for the service's inversion: the results are those of the records from start
-        /// up to end, one each.
+        /// up to end, one each, or one a TimeResolution window (minutes from start) of consecutive
+        /// records, stamped with the window's start.
         /// </summary>
         public void Compute(DateTime start, DateTime end, AlgrithmParams algrithmParams, ComputeStatisticsConfig config)
         {
-            BeginQueryData(start, end);
+            var minutes = config.TimeResolution;
+            _spatialResolution = config.SpatialResolution ?? 15;
+            _computed = _device.Records(start, end)
+                .Select((r, i) => new { r, window = minutes.HasValue ? (long)((r.AcquiredAt - start).TotalMinutes / minutes.Value) : i })
+                .GroupBy(x => x.window, x => x.r)
+                .Select(g => Tuple.Create(minutes.HasValue ? start.AddMinutes(g.Key * minutes.Value) : g.First().AcquiredAt, g.ToArray()))
+                .GetEnumerator();
         }
 
         /// <summary>
         /// The next result, with one profile for each product in algrithm, in the enum's order:
         /// the range-corrected signal of channel A for RCS532 and of B for RCS1064, NaN for the
-        /// others.
+        /// others; AerosolIndex gives two, the AOD and the PBL. Each profile is the mean of the
+        /// window's records, in bins of SpatialResolution metres (15 when null) from the records'
+        /// own Resolution.
         /// </summary>
         public ComputedResult GetNextComputeData(Algrithm algrithm)
         {
-            var d = GetNextData();
-            if (d == null)
+            if (!_computed.MoveNext())
                 return null;
-            var products = ((Algrithm[])Enum.GetValues(typeof(Algrithm))).Where(a => a != Algrithm.None && (algrithm & a) == a);
+            var records = _computed.Current.Item2;
+            var d = records[0];
+            var products = ((Algrithm[])Enum.GetValues(typeof(Algrithm))).Where(a => a != Algrithm.None && (algrithm & a) == a)
+                .SelectMany(a => a == Algrithm.AerosolIndex ? new[] { Algrithm.AOD, Algrithm.PBL } : new[] { a });
             return new ComputedResult
             {
-                AccquiredAt = d.AcquiredAt,
+                AccquiredAt = _computed.Current.Item1,
                 Heading = d.Heading,
                 Pitch = d.Pitch,
                 Location = d.Location,
                 Energy = d.Energy,
                 Temperature = d.Temperature,
                 NumberOfPhoton = d.NumberOfPhoton,
-                Data = products.Select(p => Helper.ToBinary(RangeCorrected(p == Algrithm.RCS532 ? d.A : p == Algrithm.RCS1064 ? d.B : null, d))).ToArray(),
+                Data = products.Select(p => Helper.ToBinary(Mean(records.Select(r =>
+                    Rebin(RangeCorrected(p == Algrithm.RCS532 ? r.A : p == Algrithm.RCS1064 ? r.B : null, r), r.Resolution, _spatialResolution))))).ToArray(),
             };
         }
 
         private static float[] RangeCorrected(int[] channel, LidarRawData d)
         {
-            return Enumerable.Range(0, d.A.Length)
+            return Enumerable.Range(0, (channel ?? d.A).Length)
                 .Select(i => channel == null ? float.NaN : channel[i] * (float)Math.Pow((i + 1) * d.Resolution, 2))
                 .ToArray();
+        }
+
+        /// <summary>
+        /// The profile in bins of width metres, each the mean of the bins of resolution metres
+        /// that it covers, as far as the profile reaches.
+        /// </summary>
+        private static float[] Rebin(float[] profile, float resolution, int width)
+        {
+            return Enumerable.Range(0, (int)(profile.Length * resolution / width))
+                .Select(j => new { from = (int)(j * width / resolution), to = (int)((j + 1) * width / resolution) })
+                .Select(b => new ArraySegment<float>(profile, b.from, Math.Max(1, b.to - b.from)).Average())
+                .ToArray();
+        }
+
+        /// <summary>The bin by bin mean of the profiles, as far as the shortest reaches.</summary>
+        private static float[] Mean(IEnumerable<float[]> profiles)
+        {
+            var all = profiles.ToArray();
+            return Enumerable.Range(0, all.Min(p => p.Length)).Select(i => all.Average(p => p[i])).ToArray();
         }
     }
 }
