@@ -261,9 +261,10 @@ namespace RenriTor.ExportRawDataTools
                                       select raw;
 
                         // Each reading, in AcquiredAt order, gets the running value, and the value
-                        // grows by step after each assignment. For example, with start 0 and step
-                        // 0.5 the readings get 0, 0.5, 1.0 and so on. The sum is kept in float, so
-                        // rounding builds up over long files.
+                        // grows by step after each assignment; once it passes end it starts again
+                        // at start. For example, with start 0, step 10 and end 30 the readings get
+                        // 0, 10, 20, 30, 0, 10 and so on. The sum is kept in float, so rounding
+                        // builds up over long scans.
                         var index = start;
                         switch(type)
                         {
@@ -273,6 +274,7 @@ namespace RenriTor.ExportRawDataTools
                                 {
                                     raw.Heading = index;
                                     index = index + step;
+                                    if (index > end) index = start;
                                 }
 
                                 dataContext.SubmitChanges();
@@ -284,6 +286,7 @@ namespace RenriTor.ExportRawDataTools
                                 {
                                     raw.Pitch = index;
                                     index = index + step;
+                                    if (index > end) index = start;
                                 }
 
                                 dataContext.SubmitChanges();

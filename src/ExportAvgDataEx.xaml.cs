@@ -399,12 +399,12 @@ namespace RenriTor.ExportRawDataTools
             };
 
             //循环每一天
-            for (DateTime d = start; d < end; d = d.AddDays(1))
+            for (DateTime d = start; d < end; d = d.Date.AddDays(1))
             {
-                DateTime tmpE = d.AddDays(1);
-                // The last window is cut at end, so a range of 2.5 days gives two full days and
-                // one half day. If end is not after start, the loop never runs and nothing is
-                // written.
+                DateTime tmpE = d.Date.AddDays(1);
+                // Each window runs to the following midnight, so every window is one calendar day,
+                // and the last is cut at end. If end is not after start, the loop never runs and
+                // nothing is written.
                 if (tmpE > end)
                 {
                     tmpE = end;
@@ -416,9 +416,9 @@ namespace RenriTor.ExportRawDataTools
                     foreach(var n in _algrithmArray)
                     {
                         string dataTypeName = ExportFileBuilderEx.GetDataTypeAbbreviationName(n);
-                        // The per-day file name comes from the day's start date. MakeCSV appends
-                        // to a name built from each record's own acquisition date, so both must
-                        // give the same yyyyMMdd for the rows to land under this header.
+                        // The per-day file name comes from the window's date. MakeCSV appends to a
+                        // name built from each record's own acquisition date, which is the same
+                        // yyyyMMdd since a window never passes midnight.
                         string csvPath = string.Format("{0}\\{1}_{2}.{3}", path, dataTypeName, d.ToString("yyyyMMdd"), "csv");
                         switch(n)
                         {

@@ -653,8 +653,8 @@ namespace RenriTor.ExportRawDataTools
 
                     var scans = this._client.Client.GetScans(start, end);
                     var sailings = this._client.Client.GetSailing(start, end);
-                    // Sailing rows are only stored when at least one scan exists in the range.
-                    if(scans!=null && scans.Length > 0)
+                    // Scan and sailing rows are stored when either exists in the range.
+                    if((scans!=null && scans.Length > 0) || (sailings != null && sailings.Length > 0))
                     {
                         foreach (var s in scans)
                         {
@@ -782,9 +782,9 @@ namespace RenriTor.ExportRawDataTools
 
             // The first pass starts at the chosen start time; later passes start at midnight,
             // because the step uses date.Date. A start at 10:00 covers 10:00 until the next
-            // midnight first. The loop includes the day that contains end when end falls exactly
-            // on midnight.
-            for (var date = start; date <= end; date = date.Date.AddDays(1))
+            // midnight first. The loop stops before end, so an end on midnight writes no file for
+            // the day that follows.
+            for (var date = start; date < end; date = date.Date.AddDays(1))
             {
                 var file = System.IO.Path.Combine(pathName, string.Format("{0}.sdf", date.ToString("yyyyMMdd")));
                 SqlCeConnectionStringBuilder sb = null;
@@ -796,9 +796,9 @@ namespace RenriTor.ExportRawDataTools
                     var sEnd = date.Date.AddDays(1);
                     var scans = this._client.Client.GetScans(date, sEnd);
                     var sailings = this._client.Client.GetSailing(date, sEnd);
-                    // When scans exist, the day file is created here along with its scan and
-                    // sailing rows. Otherwise it is created further down, with device info only.
-                    if (scans != null && scans.Length > 0)
+                    // When scans or sailings exist, the day file is created here along with their
+                    // rows. Otherwise it is created further down, with device info only.
+                    if ((scans != null && scans.Length > 0) || (sailings != null && sailings.Length > 0))
                     {
                         sb = new SqlCeConnectionStringBuilder();
                         sb.DataSource = file;

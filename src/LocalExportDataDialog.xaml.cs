@@ -306,6 +306,7 @@ namespace RenriTor.ExportRawDataTools
                     // them from the worker thread.
                     var fileType = FileType;
                     var savedPath = SavedPath;
+                    var selectedAlgorithms = SelectedAlgorithms;
                     bgWorker.DoWork += (a, b) =>
                     {
                         // The log is written through AppendOrUpdate, which dispatches to the UI
@@ -313,7 +314,7 @@ namespace RenriTor.ExportRawDataTools
                         AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据，文件类型：{1}，目录 \"{2}\"", DateTime.Now.ToString(), fileType.ToString(), savedPath));
                         try
                         {
-                            ExportRawDataWithTXT(Proxy.Instance.ID, algrithemParams, start, end, savedPath, fileType, (progress) => { bgWorker.ReportProgress(progress); });
+                            ExportRawDataWithTXT(Proxy.Instance.ID, algrithemParams, start, end, savedPath, fileType, selectedAlgorithms, (progress) => { bgWorker.ReportProgress(progress); });
                         }
                         catch (Exception ex)
                         {
@@ -388,10 +389,9 @@ namespace RenriTor.ExportRawDataTools
         /// <summary>
         /// Downloads every record in the range before writing anything, so memory grows with the
         /// number of records. It writes each record through ExportFileBuilderEx with the data types
-        /// fixed to NDA and NDB. The caller's selection is not passed on. An empty unit ID exports
-        /// nothing.
+        /// of NDA and NDB that are set in selectedAlgorithms. An empty unit ID exports nothing.
         /// </summary>
-        public void ExportRawDataWithTXT(Guid unitID, AlgrithmParams algrithmParams, DateTime start, DateTime end, string path, ExportFileType fileType, ExportProgressCallback progressCallback)
+        public void ExportRawDataWithTXT(Guid unitID, AlgrithmParams algrithmParams, DateTime start, DateTime end, string path, ExportFileType fileType, Algrithm selectedAlgorithms, ExportProgressCallback progressCallback)
         {
             if (unitID == Guid.Empty) return;
 
@@ -412,15 +412,15 @@ namespace RenriTor.ExportRawDataTools
                 oldStr = str;
             }
 
+            var dataTypes = new[] { Algrithm.NDA, Algrithm.NDB }.Where(t => (selectedAlgorithms & t) != 0).ToArray();
             int index = 0;
             foreach (var itm in rawDatas)
             {
-                // The order of these results must match the order of dataTypes below: NDA first,
-                // then NDB. The stored binary form is used when present; otherwise the values are
-                // converted.
-                var results = new object[] { 
-                    itm.ABin == null ? itm.A.ToBinary() : itm.ABin,
-                    itm.BBin == null ? itm.B.ToBinary() : itm.BBin};
+                // Each result matches its type in dataTypes: NDA is channel A, NDB channel B. The
+                // stored binary form is used when present; otherwise the values are converted.
+                var results = dataTypes.Select(t => (object)(t == Algrithm.NDA ?
+                    (itm.ABin == null ? itm.A.ToBinary() : itm.ABin) :
+                    (itm.BBin == null ? itm.B.ToBinary() : itm.BBin))).ToArray();
                 ExportFileBuilderEx.Make(path, fileType,
                     captureTime: itm.AcquiredAt,
                     instrumentCode: unitID,
@@ -441,7 +441,7 @@ namespace RenriTor.ExportRawDataTools
                     innerTemperature: float.NaN,
                     innerHumidity: float.NaN,
                     laserTemperature: float.NaN,
-                    dataTypes: new[] { Algrithm.NDA, Algrithm.NDB },
+                    dataTypes: dataTypes,
                     results: results,
                     signalLevel: 15.0);
 

@@ -135,7 +135,7 @@ namespace RenriTor.ExportRawDataTools
                             if (device != null)
                             {
                                 // The chosen device name is used as the SQL Server host.
-                                string strConn = string.Format("Data Source={0};Initial Catalog=LidarWareDB;Persist Security Info=True;User ID=sa;Password=<password>", devName);
+                                string strConn = string.Format("Data Source={0};Initial Catalog=LidarWareDB;Integrated Security=True", devName);
                                 using (var context = new tbl_dataDataContext(strConn))
                                 {
                                     var raws = eDF.ExportedRawData.OrderBy(raw=>raw.AcquiredAt);

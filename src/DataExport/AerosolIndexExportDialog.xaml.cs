@@ -186,8 +186,8 @@ namespace RenriTor.ExportRawDataTools.DataExport
                 AppendOrUpdate(progress, p);
                 progress = p;
             }
-            // MinValue makes the first record count as a new day and a new hour, so the first
-            // day's file is created with its header.
+            // MinValue makes the first record count as a new day, so the first day's file is
+            // created with its header.
             DateTime lastOne = DateTime.MinValue;
             int index = 0;
             int valueCount2 = 0;
@@ -206,17 +206,16 @@ namespace RenriTor.ExportRawDataTools.DataExport
                             sw.WriteLine(string.Format("{0} {1}", "时间", "AerosolIndex"));
                         }
                     }
-                    // An hour change flushes the average of the records collected so far, stamped
-                    // with the previous record's hour, into the current record's file. At the
-                    // first record nothing has been collected, so 0/0 gives NaN and a line dated
-                    // at DateTime.MinValue is written.
-                    if (lastOne.Hour != list[i].AccquiredAt.Hour)
+                    // A change of date or hour from the previous record flushes the average of the
+                    // records collected so far, stamped with the previous record's hour, into the
+                    // previous record's file. The first record has nothing to flush.
+                    if (i > 0 && (lastOne.Date != list[i].AccquiredAt.Date || lastOne.Hour != list[i].AccquiredAt.Hour))
                     {
                         float value2 = 0;
                         value2 = total2 / valueCount2;
                         // Truncates to the hour: 14:37:52 becomes 14:00:00. Milliseconds are kept.
                         var timeStamp2 = lastOne.AddMinutes(-lastOne.Minute).AddSeconds(-lastOne.Second);
-                        using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fileName2, true))
+                        using (System.IO.StreamWriter sw = new System.IO.StreamWriter(string.Format("{0}\\AerosolIndex_{1}_.{2}", path, timeStamp2.ToString("yyyyMMdd"), "txt"), true))
                         {
                             sw.WriteLine(string.Format("{0} {1}", timeStamp2.ToString("yyyy-MM-dd HH:mm:ss"), value2));
                         }

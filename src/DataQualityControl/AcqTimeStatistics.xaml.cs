@@ -202,11 +202,11 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
             // counted.
             LidarRawData lastData = null;
 
-            // Queries hour by hour; the last slice may extend past end by up to an hour.
+            // Queries hour by hour; the last slice ends at end.
             for (var t = start; t < end; t = t.AddHours(1))
             {
                 DateTime start1 = t;
-                DateTime end1 = t.AddHours(1);
+                DateTime end1 = t.AddHours(1) < end ? t.AddHours(1) : end;
                 this._client.Client.BeginQueryData(start1, end1);
                 while ((data = this._client.Client.GetNextData()) != null)
                 {
