@@ -322,10 +322,13 @@ namespace RenriTor.ExportRawDataTools
             //判断目标目录
             if (string.IsNullOrEmpty(SavedPath))
             {
-                // If the folder dialog is cancelled, SavedPath stays empty and the files are
-                // written relative to the root of the current drive, since the paths are built as
-                // "\\name".
                 BtnSelectPath_Click(null, null);
+            }
+            // If the folder dialog is cancelled, the export ends before it starts.
+            if (string.IsNullOrEmpty(SavedPath))
+            {
+                bgWorker_RunWorkerCompleted(null, null);
+                return;
             }
 
             //开启工作.

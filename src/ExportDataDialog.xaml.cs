@@ -690,7 +690,7 @@ namespace RenriTor.ExportRawDataTools
                     {
                         var sortScans = scans.OrderBy(sc => sc.StartAt);
                         var first = sortScans.First().StartAt;
-                        var last = sortScans.Last().EndAt;
+                        var last = sortScans.Max(sc => sc.EndAt);
                         if (first<sd)
                         {
                             sd = first;
@@ -782,8 +782,8 @@ namespace RenriTor.ExportRawDataTools
 
             // The first pass starts at the chosen start time; later passes start at midnight,
             // because the step uses date.Date. A start at 10:00 covers 10:00 until the next
-            // midnight first. The loop stops before end, so an end on midnight writes no file for
-            // the day that follows.
+            // midnight first, and the last day ends at end. The loop stops before end, so an end on
+            // midnight writes no file for the day that follows.
             for (var date = start; date < end; date = date.Date.AddDays(1))
             {
                 var file = System.IO.Path.Combine(pathName, string.Format("{0}.sdf", date.ToString("yyyyMMdd")));
@@ -793,7 +793,13 @@ namespace RenriTor.ExportRawDataTools
                 try
                 {
                     this.AppendOrUpdate(string.Empty, string.Format("开始导出[{0}]数据... ", date.Date));
-                    var sEnd = date.Date.AddDays(1);
+                    // CreateDatabase needs the file to be absent, so a day file of an earlier
+                    // export is deleted first.
+                    if (File.Exists(file))
+                    {
+                        File.Delete(file);
+                    }
+                    var sEnd = date.Date.AddDays(1) < end ? date.Date.AddDays(1) : end;
                     var scans = this._client.Client.GetScans(date, sEnd);
                     var sailings = this._client.Client.GetSailing(date, sEnd);
                     // When scans or sailings exist, the day file is created here along with their
@@ -846,7 +852,7 @@ namespace RenriTor.ExportRawDataTools
                     if (scans != null && scans.Length > 0)
                     {
                         var sortScans = scans.OrderBy(sc => sc.StartAt);
-                        var last = sortScans.Last().EndAt;
+                        var last = sortScans.Max(sc => sc.EndAt);
                         if (last > ed)
                         {
                             ed = last;
@@ -855,7 +861,7 @@ namespace RenriTor.ExportRawDataTools
                     if (sailings != null && sailings.Length > 0)
                     {
                         var sortSailings = sailings.OrderBy(sc => sc.StartAt);
-                        var last = sortSailings.Last().EndAt;
+                        var last = sortSailings.Max(sc => sc.EndAt);
                         if (last > ed)
                         {
                             ed = last;
@@ -989,6 +995,15 @@ namespace RenriTor.ExportRawDataTools
                         break;
 
                     count++;
+                    // Profiles can arrive only in binary form; the bin file is written from A and B.
+                    if (d.A == null)
+                    {
+                        d.A = Helper.ToInt32Array(d.ABin);
+                    }
+                    if (d.B == null)
+                    {
+                        d.B = Helper.ToInt32Array(d.BBin);
+                    }
                     data.Add(d);
                     var tmpMsg = string.Format("正在下载[{0}]数据: {1}", date.ToString("yyyy-MM-dd"), count);
                     AppendOrUpdate(msg, tmpMsg);
@@ -1202,7 +1217,7 @@ namespace RenriTor.ExportRawDataTools
                 if (scans != null && scans.Length > 0)
                 {
                     var sortScans = scans.OrderBy(sc => sc.StartAt);
-                    var last = sortScans.Last().EndAt;
+                    var last = sortScans.Max(sc => sc.EndAt);
                     if (last > dateEnd)
                     {
                         dateEnd = last;
@@ -1211,7 +1226,7 @@ namespace RenriTor.ExportRawDataTools
                 if (sailings != null && sailings.Length > 0)
                 {
                     var sortSailings = sailings.OrderBy(sc => sc.StartAt);
-                    var last = sortSailings.Last().EndAt;
+                    var last = sortSailings.Max(sc => sc.EndAt);
                     if (last > dateEnd)
                     {
                         dateEnd = last;
@@ -1512,7 +1527,7 @@ namespace RenriTor.ExportRawDataTools
                 // The first copy goes straight into the chosen folder. A failure here skips the
                 // subfolder copy and is logged by the outer catch.
                 var fileF = string.Format(@"{0}\{1}", pathname, fileName);
-                using (FileStream fs = new FileStream(fileF, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(fileF, FileMode.Create, FileAccess.ReadWrite))
                 {
                     using (StreamWriter sw = new StreamWriter(fs))
                     {
@@ -1547,7 +1562,7 @@ namespace RenriTor.ExportRawDataTools
                     {
                         Directory.CreateDirectory(sf);
                     }
-                    using (FileStream fs = new FileStream($"{sf}\\{fileName}", FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (FileStream fs = new FileStream($"{sf}\\{fileName}", FileMode.Create, FileAccess.ReadWrite))
                     {
                         using (StreamWriter sw = new StreamWriter(fs))
                         {
@@ -1658,7 +1673,7 @@ namespace RenriTor.ExportRawDataTools
                 string jsonString = JsonConvert.SerializeObject(jsonData, Formatting.None);
 
                 var fileF = string.Format(@"{0}\{1}", pathname, fileName);
-                using (FileStream fs = new FileStream(fileF, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(fileF, FileMode.Create, FileAccess.ReadWrite))
                 {
                     using (StreamWriter sw = new StreamWriter(fs))
                     {
@@ -1688,7 +1703,7 @@ namespace RenriTor.ExportRawDataTools
                     {
                         Directory.CreateDirectory(sf);
                     }
-                    using (FileStream fs = new FileStream($"{sf}\\{fileName}", FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (FileStream fs = new FileStream($"{sf}\\{fileName}", FileMode.Create, FileAccess.ReadWrite))
                     {
                         using (StreamWriter sw = new StreamWriter(fs))
                         {

@@ -307,10 +307,16 @@ namespace RenriTor.ExportRawDataTools
 
         /// <summary>
         /// Runs on the UI thread whether DoWork finished or threw, so the controls are always
-        /// re-enabled.
+        /// re-enabled; an error that ended DoWork is logged.
         /// </summary>
         private void bgWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                _sbLog.AppendLine(string.Format("[{0}] 导出操作异常：", DateTime.Now.ToString()));
+                _sbLog.AppendLine(e.Error.Message);
+                _txtOutput.Text = _sbLog.ToString();
+            }
             btnConnect.IsEnabled = true;
             btnSelectPath.IsEnabled = true;
             btnExport.IsEnabled = true;

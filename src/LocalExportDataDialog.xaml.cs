@@ -202,6 +202,8 @@ namespace RenriTor.ExportRawDataTools
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
+            // Each export starts with an empty log, so no earlier count line is left to replace.
+            _sbLog.Clear();
             switch (FileType)
             {
                 case ExportFileType.TXT:
@@ -525,12 +527,11 @@ namespace RenriTor.ExportRawDataTools
                     var e = end;
                     if (scans != null && scans.Length > 0)
                     {
-                        // The earliest scan start comes from this ordering. The latest end is
-                        // taken from the scan that starts last, which is not always the scan that
-                        // ends last.
+                        // The earliest scan start comes from this ordering, the latest end from
+                        // all scans.
                         var _ssc = scans.OrderBy(sc => sc.StartAt);
                         DateTime mins = _ssc.First().StartAt;
-                        DateTime maxs = _ssc.Last().EndAt;
+                        DateTime maxs = _ssc.Max(sc => sc.EndAt);
 
                         if (mins < s) s = mins;
                         if (maxs > e) e = maxs;

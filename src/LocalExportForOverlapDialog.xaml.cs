@@ -230,11 +230,17 @@ namespace RenriTor.ExportRawDataTools
         }
 
         /// <summary>
-        /// Runs on the UI thread once the worker ends, whether it finished or threw, and re-enables
-        /// the inputs the export turned off.
+        /// Runs on the UI thread once the worker ends, whether it finished or threw, logs an error
+        /// that ended it, and re-enables the inputs the export turned off.
         /// </summary>
         private void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                _sbLog.AppendLine(string.Format("[{0}] 导出操作异常：", DateTime.Now.ToString()));
+                _sbLog.AppendLine(e.Error.Message);
+                _txtOutput.Text = _sbLog.ToString();
+            }
             btnConnect.IsEnabled = true;
             btnSelectPath.IsEnabled = true;
             btnExport.IsEnabled = true;

@@ -195,9 +195,16 @@ namespace RenriTor.ExportRawDataTools
                     string fileName = Path.GetFileNameWithoutExtension(filePath);
                     
                     AppendOrUpdate(string.Empty, string.Format("开始解析bin文件[{0}]... ", fileName));
-                    LidarRawData data = DecodeBinFile(filePath);
+                    LidarRawData data = null;
                     // A bin file that fails to decode is logged and skipped. The remaining files
                     // are still exported.
+                    try
+                    {
+                        data = DecodeBinFile(filePath);
+                    }
+                    catch (IOException)
+                    {
+                    }
                     if (data == null)
                     {
                         AppendOrUpdate(string.Empty, string.Format("解析bin文件[{0}]失败... 跳过此文件, 请检查此数据文件", fileName));

@@ -117,11 +117,16 @@ namespace RenriTor.ExportRawDataTools.DataExport
             progressBar.Minimum = 0;
             progressBar.Value = 0;
             Algrithm algrithm = Algrithm.AerosolIndex;
-            // If no folder is set yet, the folder browser opens here; cancelling it leaves
-            // SavedPath empty and the export still runs.
+            // If no folder is set yet, the folder browser opens here; cancelling it ends the
+            // export before it starts.
             if (string.IsNullOrEmpty(SavedPath))
             {
                 btnSelectPath_Click(null, null);
+            }
+            if (string.IsNullOrEmpty(SavedPath))
+            {
+                bgWorker_RunWorkerCompleted(null, null);
+                return;
             }
             // Copied into a local because dependency properties can only be read on the UI thread,
             // and DoWork runs on a worker thread.

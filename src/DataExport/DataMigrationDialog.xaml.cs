@@ -69,7 +69,7 @@ namespace RenriTor.ExportRawDataTools.DataExport
                 MessageBox.Show("需要用户信息登录云端");
                 return;
             }
-            Guid? g = _client.Client.AccessPMTByDevName(DestinationRemoterName, (int)AuthorizationTypes.ReadUnitData);
+            Guid? g = _client.Client.AccessPMTByDevName(DestinationRemoterName, (int)AuthorizationTypes.WriteUnitData);
             if (!g.HasValue)
             {
                 MessageBox.Show("导入设备名称不在列表中");
@@ -79,8 +79,8 @@ namespace RenriTor.ExportRawDataTools.DataExport
         }
 
         /// <summary>
-        /// Resolves both devices before checking either, then copies in the background. Both
-        /// lookups use the read permission, including the destination.
+        /// Resolves both devices before checking either, then copies in the background. The source
+        /// is looked up with the read permission, the destination with the write permission.
         /// </summary>
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
@@ -96,7 +96,7 @@ namespace RenriTor.ExportRawDataTools.DataExport
                 return;
             }
             sLUCID = _client.Client.AccessPMTByDevName(SourceRemoterName, (int)AuthorizationTypes.ReadUnitData);
-            dLUCID = _client.Client.AccessPMTByDevName(DestinationRemoterName, (int)AuthorizationTypes.ReadUnitData);
+            dLUCID = _client.Client.AccessPMTByDevName(DestinationRemoterName, (int)AuthorizationTypes.WriteUnitData);
             if (!sLUCID.HasValue)
             {
                 _sbLog.AppendLine(string.Format("[{0}] 导出设备名称不在列表中", DateTime.Now.ToString()));
@@ -188,10 +188,9 @@ namespace RenriTor.ExportRawDataTools.DataExport
 
         private void DataMigrate(LidarMatrixDBDataContext context, ref int index, int count, DateTime start, DateTime end, Guid sID, Guid dID, ExportProgressCallback progressCallback)
         {
-            // Each window is (start + 1s, end]: adding one second keeps a record on a window
-            // boundary from being copied twice by adjacent windows. Any record in the first second
-            // after a boundary is also skipped.
-            var list = context.RawDatas.Where(r => r.acquiredAt >= start.AddSeconds(1) && r.acquiredAt <= end && r.acquiredFrom == sID).ToArray();
+            // Each window is (start, end]: a record on a window boundary is copied once, by the
+            // window that ends there.
+            var list = context.RawDatas.Where(r => r.acquiredAt > start && r.acquiredAt <= end && r.acquiredFrom == sID).ToArray();
             string progress = string.Empty;
 
             for (int i = 0; i < list.Length; i++)

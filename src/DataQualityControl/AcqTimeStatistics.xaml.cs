@@ -173,8 +173,7 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
         }
 
         /// <summary>
-        /// Receives a percentage; the value can pass 100 when the range has a fraction of an hour
-        /// left over.
+        /// Receives a percentage, from 0 to 100.
         /// </summary>
         public delegate void ExportProgressCallback(int progress);
 
@@ -191,10 +190,8 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
             int lowerCount = 0;
             int higherCount = 0;
             TimeSpan spanTmp = new TimeSpan(end.Ticks).Subtract(new TimeSpan(start.Ticks));
-            // Whole hours only: a range of 2 h 30 min gives 2 here while the loop runs 3 times, so
-            // progress reaches 150. If the range is under one hour, hourSpan is 0 and the float
-            // division gives infinity.
-            int hourSpan = spanTmp.Days * 24 + spanTmp.Hours;
+            // Started hours, as many as the loop's slices: a range of 2 h 30 min gives 3.
+            int hourSpan = (int)Math.Ceiling(spanTmp.TotalHours);
             int progressCount = 0;
             LidarRawData data = null;
             // lastData carries over between hourly queries, so the interval that crosses an hour

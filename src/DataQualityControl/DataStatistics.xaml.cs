@@ -125,8 +125,7 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
                 return;
 
             int progressCount = 0;
-            TimeSpan spanTmp = new TimeSpan(end.Ticks).Subtract(new TimeSpan(start.Ticks));
-            int hourSpan = spanTmp.Days * 24 + spanTmp.Hours;
+            int hourSpan = (end.Date - start.Date).Days * 24;
             // Whole days only, by date: the time part of start is dropped and the end day itself
             // is never checked, so a range within one day gives no calendar items.
             for (var t = start.Date; t < end.Date; t = t.AddDays(1))
@@ -151,8 +150,8 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
                         item.ListHourData.Add(false);
                     }
                     progressCount++;
-                    // Here hourSpan counts real hours, while the loop counts 24 per calendar day,
-                    // so the percentage can run above or below 100.
+                    // hourSpan counts 24 per calendar day, as the loop does, so the last hour
+                    // gives 100.
                     if (progressCallback != null) progressCallback((int)((progressCount / (float)hourSpan) * 100));
                 }
                 // 24 hours with data mark the day normal, 1 to 23 mark it as lacking data, and 0
@@ -161,23 +160,23 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
                 if (validCount == 24)
                 {
                     item.StrOfColor = "convNormal";
-                    // Calendar lists are filled from the worker thread; the calendar stays hidden
-                    // until RunWorkerCompleted shows it.
-                    this.Part_Calendar.ItemListNormal.Add(item);
+                    // The calendar belongs to the UI thread, so its lists are filled there; it
+                    // stays hidden until RunWorkerCompleted shows it.
+                    this.Dispatcher.Invoke(new Action(() => this.Part_Calendar.ItemListNormal.Add(item)));
                 }
                 else if (validCount < 24 && validCount > 0)
                 {
                     item.StrOfColor = "convLackOfValidData";
-                    this.Part_Calendar.ItemListLackOfValidData.Add(item);
+                    this.Dispatcher.Invoke(new Action(() => this.Part_Calendar.ItemListLackOfValidData.Add(item)));
                 }
                 else
                 {
                     item.StrOfColor = "convNoData";
-                    this.Part_Calendar.ItemListNoData.Add(item);
+                    this.Dispatcher.Invoke(new Action(() => this.Part_Calendar.ItemListNoData.Add(item)));
                 }
             }
-            // Called on the worker thread right after the last day is classified.
-            this.Part_Calendar.UpdateCalendar();
+            // Drawn on the UI thread right after the last day is classified.
+            this.Dispatcher.Invoke(new Action(this.Part_Calendar.UpdateCalendar));
         }
 
         void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

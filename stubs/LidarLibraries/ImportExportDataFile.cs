@@ -182,10 +182,12 @@ namespace PMTracer.AutoTools.Common
         }
 
         /// <summary>
-        /// Writes a file with empty tables, in place of any file there.
+        /// Writes a file with empty tables; as in LINQ to SQL, it fails when the file exists.
         /// </summary>
         public void CreateDatabase()
         {
+            if (DatabaseExists())
+                throw new IOException("Database '" + _fileName + "' already exists.");
             foreach (var table in _tables)
                 table.Rows.Clear();
             Write(true);

@@ -29,6 +29,7 @@ namespace PMTMX
     public enum AuthorizationTypes
     {
         ReadUnitData = 1,
+        WriteUnitData = 2,
     }
 
     public enum DataAccessControlType
@@ -105,7 +106,8 @@ namespace PMTMX
         }
 
         /// <summary>
-        /// Opens the device's data file; null when there is none or it holds no device.
+        /// Opens the device's data file; null when there is none or it holds no device. Every
+        /// access type is granted.
         /// </summary>
         public Guid? AccessPMTByDevName(string devName, int accessType)
         {
