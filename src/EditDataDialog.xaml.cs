@@ -29,7 +29,8 @@ namespace RenriTor.ExportRawDataTools
          private BackgroundWorker _bgwGPSLoading;
 
         /// <summary>
-        /// Set by the position radio buttons on the UI thread and read by the position worker.
+        /// Set by the position radio buttons on the UI thread; the position worker reads it there
+        /// once, when it starts.
         /// </summary>
         private bool isManualEdit = false;
 
@@ -112,6 +113,7 @@ namespace RenriTor.ExportRawDataTools
         private void CheckDataFile()
         {
             var checkWork = new BackgroundWorker();
+            checkWork.RunWorkerCompleted += Worker_RunWorkerCompleted;
             checkWork.DoWork += (sender, obj) =>
             {
                 // DoWork runs off the UI thread, so every control update goes through the
@@ -144,16 +146,17 @@ namespace RenriTor.ExportRawDataTools
                             {
                                 // Counts distinct calendar dates of the readings, so dateCount is
                                 // the number of days that have data. For example, readings on the
-                                // 1st, 2nd and 5th give 3.
+                                // 1st, 2nd and 5th give 3. A file without readings gives 0.
                                 var distinctDates =
                                     dataContext.ExportedRawData
                                         .Select(data => data.AcquiredAt.Date)
                                         .Distinct()
+                                        .OrderBy(date => date)
                                         .ToArray();
 
                                 var dateCount = distinctDates.Count();
-                                var firstDate = distinctDates.First();
-                                var lastDate = distinctDates.Last();
+                                var firstDate = distinctDates.FirstOrDefault();
+                                var lastDate = distinctDates.LastOrDefault();
 
                                 Dispatcher.BeginInvoke(new Action(() =>
                                 {
@@ -209,6 +212,7 @@ namespace RenriTor.ExportRawDataTools
             // A new worker is created on every click. Nothing stops a second run while an earlier
             // one is still writing the same file.
             _bgwAngleLoading = new BackgroundWorker();
+            _bgwAngleLoading.RunWorkerCompleted += Worker_RunWorkerCompleted;
             _bgwAngleLoading.DoWork += _bgwAngleLoading_DoWork;
             _bgwAngleLoading.RunWorkerAsync();
         }
@@ -224,9 +228,8 @@ namespace RenriTor.ExportRawDataTools
                                     DataSource = _dataFileName
                                 };
 
-            // The connection is created outside a using block and disposed explicitly after the
-            // data context has been disposed.
-            var connection = new SqlCeConnection {ConnectionString = csBuilder.ConnectionString};
+            // The connection is disposed after the data context, also when the edit fails.
+            using (var connection = new SqlCeConnection {ConnectionString = csBuilder.ConnectionString})
             using (var dataContext = new ImportExportDataFile(connection))
             {
                 if (dataContext.DatabaseExists())
@@ -240,7 +243,7 @@ namespace RenriTor.ExportRawDataTools
                         EditScanType type = EditScanType.Heading;
                         // Invoke blocks until the UI thread has read the text boxes, so start,
                         // step and type hold their values before the loop. If a value cannot be
-                        // parsed, the exception comes out of Invoke on this worker.
+                        // parsed, the exception comes out of Invoke and ends this worker.
                         Dispatcher.Invoke(new Action(() =>
                         {
                             infoBoardFromFile.Text = "加载数据 ... ";
@@ -306,7 +309,6 @@ namespace RenriTor.ExportRawDataTools
                     Dispatcher.BeginInvoke(new Action(() => { infoBoardFromFile.Text = "不是有效的数据文件，请重新选择文件"; }));
                 }
             }
-            connection.Dispose();
         }
 
 
@@ -331,6 +333,7 @@ namespace RenriTor.ExportRawDataTools
             _dataFileName = txtFileName.Text;
 
             _bgwEnergyLoading = new BackgroundWorker();
+            _bgwEnergyLoading.RunWorkerCompleted += Worker_RunWorkerCompleted;
             _bgwEnergyLoading.DoWork += _bgwEnergyLoading_DoWork;
             _bgwEnergyLoading.RunWorkerAsync();
         }
@@ -346,7 +349,7 @@ namespace RenriTor.ExportRawDataTools
                                     DataSource = _dataFileName
                                 };
 
-            var connection = new SqlCeConnection {ConnectionString = csBuilder.ConnectionString};
+            using (var connection = new SqlCeConnection {ConnectionString = csBuilder.ConnectionString})
             using (var dataContext = new ImportExportDataFile(connection))
             {
                 if (dataContext.DatabaseExists())
@@ -390,7 +393,6 @@ namespace RenriTor.ExportRawDataTools
                     Dispatcher.BeginInvoke(new Action(() => { infoBoardFromFile.Text = "不是有效的数据文件，请重新选择文件"; }));
                 }
             }
-            connection.Dispose();
         }
         #endregion
 
@@ -426,6 +428,7 @@ namespace RenriTor.ExportRawDataTools
             _dataFileName = txtFileName.Text;
 
             _bgwGPSLoading = new BackgroundWorker();
+            _bgwGPSLoading.RunWorkerCompleted += Worker_RunWorkerCompleted;
             _bgwGPSLoading.DoWork += _bgwGPSLoading_DoWork;
             _bgwGPSLoading.RunWorkerAsync();
         }
@@ -438,13 +441,18 @@ namespace RenriTor.ExportRawDataTools
             Dispatcher.BeginInvoke(new Action(() => { infoBoardFromFile.Text = "验证文件 ... "; }));
             var longitude = 0f;
             var latitude = 0f;
-            // The coordinates are read synchronously on the UI thread before the file is opened.
-            // They are used only in manual mode, but they are parsed in both modes.
+            var isManualEdit = false;
+            // The mode and, in manual mode, the coordinates are read synchronously on the UI thread
+            // before the file is opened, so the whole edit runs in one mode.
             Dispatcher.Invoke(new Action(() =>
             {
                 infoBoardFromFile.Text = "加载数据 ... ";
-                longitude = float.Parse(txtLongitude.Text);
-                latitude = float.Parse(txtLatitude.Text);
+                isManualEdit = this.isManualEdit;
+                if (isManualEdit)
+                {
+                    longitude = float.Parse(txtLongitude.Text);
+                    latitude = float.Parse(txtLatitude.Text);
+                }
             }));
 
             var csBuilder = new SqlCeConnectionStringBuilder
@@ -454,7 +462,7 @@ namespace RenriTor.ExportRawDataTools
                                     DataSource = _dataFileName
                                 };
 
-            var connection = new SqlCeConnection {ConnectionString = csBuilder.ConnectionString};
+            using (var connection = new SqlCeConnection {ConnectionString = csBuilder.ConnectionString})
             using (var dataContext = new ImportExportDataFile(connection))
             {
                 if (dataContext.DatabaseExists())
@@ -559,7 +567,19 @@ namespace RenriTor.ExportRawDataTools
                     Dispatcher.BeginInvoke(new Action(() => { infoBoardFromFile.Text = "不是有效的数据文件，请重新选择文件"; }));
                 }
             }
-            connection.Dispose();
+        }
+
+        /// <summary>
+        /// Runs on the UI thread when a worker ends: an error that ended it is shown, and browsing
+        /// is enabled again.
+        /// </summary>
+        private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                infoBoardFromFile.Text = string.Format("操作异常：{0}", e.Error.Message);
+            }
+            btnOpenFile.IsEnabled = true;
         }
     }
 }

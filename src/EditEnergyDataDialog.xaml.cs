@@ -41,6 +41,7 @@ namespace RenriTor.ExportRawDataTools
         private void CheckDataFile()
         {
             BackgroundWorker bgwChecker = new BackgroundWorker();
+            bgwChecker.RunWorkerCompleted += Worker_RunWorkerCompleted;
             bgwChecker.DoWork += delegate(object sender, DoWorkEventArgs obj)
             {
                 // DoWork runs on a pool thread, so every control access goes through the
@@ -67,11 +68,11 @@ namespace RenriTor.ExportRawDataTools
                             if (devInfo != null)
                             {
                                 // The count is of distinct calendar days, not records: three
-                                // records on one day count as 1.
-                                var dates = (from data in pmtData.ExportedRawData select data.AcquiredAt.Date).Distinct().ToArray();
+                                // records on one day count as 1, and a file without records gives 0.
+                                var dates = (from data in pmtData.ExportedRawData select data.AcquiredAt.Date).Distinct().OrderBy(date => date).ToArray();
                                 var dateCount = dates.Count();
-                                var firstDate = dates.First();
-                                var lastDate = dates.Last();
+                                var firstDate = dates.FirstOrDefault();
+                                var lastDate = dates.LastOrDefault();
 
                                 this.Dispatcher.BeginInvoke(new Action(() => {
                                     txtDataFileInfo.Text = string.Format("{0} , {1} 天", firstDate.ToString("D"), dateCount);
@@ -125,6 +126,7 @@ namespace RenriTor.ExportRawDataTools
             _dataFileName = txtFileName.Text;
 
             _bgwLoading = new System.ComponentModel.BackgroundWorker();
+            _bgwLoading.RunWorkerCompleted += Worker_RunWorkerCompleted;
             _bgwLoading.DoWork += _bgwLoading_DoWork;
             _bgwLoading.RunWorkerAsync();
         }
@@ -142,9 +144,9 @@ namespace RenriTor.ExportRawDataTools
             scsb.TempFileMaxSize = 1024;
             scsb.MaxDatabaseSize = 1024;
             scsb.DataSource = _dataFileName;
-            System.Data.SqlServerCe.SqlCeConnection conn = new System.Data.SqlServerCe.SqlCeConnection();
-            conn.ConnectionString = scsb.ConnectionString;
-
+            // The connection is disposed only after the data context that uses it has been
+            // disposed, also when the edit fails.
+            using (System.Data.SqlServerCe.SqlCeConnection conn = new System.Data.SqlServerCe.SqlCeConnection { ConnectionString = scsb.ConnectionString })
             using (var pmtData = new PMTracer.AutoTools.Common.ImportExportDataFile(conn))
             {
                 if (pmtData.DatabaseExists())
@@ -197,10 +199,19 @@ namespace RenriTor.ExportRawDataTools
                     }));
                 }
             }
+        }
 
-            // The connection is disposed only after the data context that uses it has been
-            // disposed.
-            conn.Dispose();
+        /// <summary>
+        /// Runs on the UI thread when a worker ends: an error that ended it is shown, and browsing
+        /// is enabled again.
+        /// </summary>
+        private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                infoBoardFromFile.Text = string.Format("操作异常：{0}", e.Error.Message);
+            }
+            btnOpenFile.IsEnabled = true;
         }
     }
 }

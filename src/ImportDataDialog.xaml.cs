@@ -82,6 +82,7 @@ namespace RenriTor.ExportRawDataTools
                 string dataFileName = this.ImportPath;
 
                 BackgroundWorker work = new BackgroundWorker();
+                work.RunWorkerCompleted += Work_RunWorkerCompleted;
                 work.DoWork += (sender, obj) =>
                     {
                         this.AppendOrUpdate(string.Empty, string.Format("[{0}] 验证文件 ... ", DateTime.Now.ToString()));
@@ -135,11 +136,21 @@ namespace RenriTor.ExportRawDataTools
             string file = this.ImportPath;
 
             BackgroundWorker work = new BackgroundWorker();
+            work.RunWorkerCompleted += Work_RunWorkerCompleted;
             work.DoWork += (a, b) =>
                 {
                     this.Import(file);
                 };
             work.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Logs the error that ended a check or an import.
+        /// </summary>
+        private void Work_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+                this.AppendOrUpdate(string.Empty, string.Format("[{0}] 操作异常：{1}", DateTime.Now.ToString(), e.Error.Message));
         }
 
         /// <summary>

@@ -53,6 +53,8 @@ namespace RenriTor.ExportRawDataTools
             string fullName = ImportPath;
             BackgroundWorker bgWorker = new BackgroundWorker();
             bgWorker.DoWork += (_s, _e) =>  { Import(fullName); };
+            // An error that ended the import is logged.
+            bgWorker.RunWorkerCompleted += (_s, _e) => { if (_e.Error != null) AppendOrUpdate(string.Empty, "更新失败：" + _e.Error.Message); };
             bgWorker.RunWorkerAsync();
         }
 

@@ -16,8 +16,8 @@ namespace RenriTor.ExportRawDataTools.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
-        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=db.example,3433;Initial Catalog=" +
-            "lidar_matrix;Persist Security Info=True;User ID=dbuser;Password=<password>")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=localhost;Initial Catalog=" +
+            "lidar_matrix;Integrated Security=True")]
         public string lidar_matrixConnectionString {
             get {
                 return ((string)(this["lidar_matrixConnectionString"]));
