@@ -19,6 +19,10 @@ namespace ExportRawDataTools.Tests
         {
             using (var context = new LidarMatrixDBDataContext())
             {
+                // With no config file the context takes the built-in connection string, which
+                // signs in with Windows authentication and holds no account.
+                Assert.Contains("Integrated Security=True", context.Connection.ConnectionString);
+                Assert.DoesNotContain("Password", context.Connection.ConnectionString);
                 Assert.NotNull(context.RawDatas);
                 Assert.NotNull(context.LUCs);
                 Assert.NotNull(context.LUCAlgrithmParams);
