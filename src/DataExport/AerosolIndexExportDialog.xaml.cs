@@ -103,7 +103,7 @@ namespace RenriTor.ExportRawDataTools.DataExport
             }
             DateTime start = dtpStart.SelectedDateTime.Value;
             DateTime end = dtpEnd.SelectedDateTime.Value;
-            AlgrithmParams algrithemParams = _client.Client.GetAlgrithmParam();
+            AlgrithmParams algrithmParams = _client.Client.GetAlgrithmParam();
             var bgWorker = new BackgroundWorker();
             bgWorker.WorkerSupportsCancellation = true;
             bgWorker.WorkerReportsProgress = true;
@@ -139,7 +139,7 @@ namespace RenriTor.ExportRawDataTools.DataExport
                 AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据, 目录 \"{1}\"", DateTime.Now.ToString(), savedPath));
                 try
                 {
-                    ExportCalData(lucID.Value, algrithemParams, algrithm, start, end, null, null, savedPath, (progress) =>
+                    ExportCalData(lucID.Value, algrithmParams, algrithm, start, end, null, null, savedPath, (progress) =>
                     {
                         bgWorker.ReportProgress(progress);
                     });
@@ -178,14 +178,14 @@ namespace RenriTor.ExportRawDataTools.DataExport
             PMTracer.Data.ComputedResult data = null;
             List<PMTracer.Data.ComputedResult> list = new List<PMTracer.Data.ComputedResult>();
             string progress = string.Empty;
-            int counter2 = 0;
+            int counter = 0;
             //repeat until null is reached
             while ((data = _client.Client.GetNextComputeData(algrithm)) != null)
             {
-                counter2++;
+                counter++;
                 //output to list
                 list.Add(data);
-                var p = "正在下载数据: " + counter2.ToString();
+                var p = "正在下载数据: " + counter.ToString();
                 // Replaces the previous counter line in the log instead of adding a new line for
                 // every record.
                 AppendOrUpdate(progress, p);
@@ -195,8 +195,8 @@ namespace RenriTor.ExportRawDataTools.DataExport
             // created with its header.
             DateTime lastOne = DateTime.MinValue;
             int index = 0;
-            int valueCount2 = 0;
-            float total2 = 0;
+            int valueCount = 0;
+            float total = 0;
             if (list.Count > 0)
             {
                 for (int i = 0; i < list.Count; i++)
@@ -216,16 +216,15 @@ namespace RenriTor.ExportRawDataTools.DataExport
                     // previous record's file. The first record has nothing to flush.
                     if (i > 0 && (lastOne.Date != list[i].AccquiredAt.Date || lastOne.Hour != list[i].AccquiredAt.Hour))
                     {
-                        float value2 = 0;
-                        value2 = total2 / valueCount2;
+                        float value2 = total / valueCount;
                         // Truncates to the hour: 14:37:52 becomes 14:00:00. Milliseconds are kept.
                         var timeStamp2 = lastOne.AddMinutes(-lastOne.Minute).AddSeconds(-lastOne.Second);
                         using (System.IO.StreamWriter sw = new System.IO.StreamWriter(string.Format("{0}\\AerosolIndex_{1}_.{2}", path, timeStamp2.ToString("yyyyMMdd"), "txt"), true))
                         {
                             sw.WriteLine(string.Format("{0} {1}", timeStamp2.ToString("yyyy-MM-dd HH:mm:ss"), value2));
                         }
-                        valueCount2 = 0;
-                        total2 = 0;
+                        valueCount = 0;
+                        total = 0;
                     }
                     try
                     {
@@ -235,8 +234,8 @@ namespace RenriTor.ExportRawDataTools.DataExport
                         // average.
                         float v1 = list[i].Data[1].ToFloatArray().Where(p => !float.IsNaN(p)).Max();
                         float v2 = list[i].Data[0].ToFloatArray()[0];
-                        total2 += (v2 / v1);
-                        valueCount2++;
+                        total += (v2 / v1);
+                        valueCount++;
                     }
                     catch (InvalidOperationException)
                     {
@@ -248,13 +247,12 @@ namespace RenriTor.ExportRawDataTools.DataExport
 
                     index++;
                     // Percentage of records processed, for example 37 of 200 gives 18.
-                    if (progressCallback != null) progressCallback((int)((float)index / (float)list.Count * 100));
+                    if (progressCallback != null) progressCallback((int)((float)index / list.Count * 100));
                     lastOne = list[i].AccquiredAt;
                 }
                 // The last hour is never flushed inside the loop, so it is written here into the
                 // file for its own day.
-                float value = 0;
-                value = total2 / valueCount2;
+                float value = total / valueCount;
                 var timeStamp = lastOne.AddMinutes(-lastOne.Minute).AddSeconds(-lastOne.Second);
                 var fileName = string.Format("{0}\\AerosolIndex_{1}_.{2}", path, timeStamp.ToString("yyyyMMdd"), "txt");
                 using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fileName, true))
