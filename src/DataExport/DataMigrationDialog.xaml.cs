@@ -170,17 +170,16 @@ namespace RenriTor.ExportRawDataTools.DataExport
                 // denominator. It includes records at exactly start, which DataMigrate skips, so
                 // progress can stop short of 100.
                 int count = context.RawDatas.Where(r => r.acquiredAt >= start && r.acquiredAt <= end && r.acquiredFrom == sID).Count();
-                DateTime today = DateTime.MaxValue;
                 int index = 0;
-                today = start;
+                DateTime today = start;
                 // Windows start at start and step by one day, with the last one clipped to end.
                 // For example, 1 Jan 06:00 to 3 Jan 00:00 gives two windows, the second ending on
                 // 3 Jan 00:00.
                 while (today < end)
                 {
-                    DateTime __start = today;
-                    DateTime __end = (today.AddDays(1) <= end ? today.AddDays(1) : end) ;
-                    DataMigrate(context, ref index, count, __start, __end, sID, dID, progressCallback);
+                    DateTime windowStart = today;
+                    DateTime windowEnd = (today.AddDays(1) <= end ? today.AddDays(1) : end) ;
+                    DataMigrate(context, ref index, count, windowStart, windowEnd, sID, dID, progressCallback);
                     today = today.AddDays(1);
                 }
             }
@@ -230,7 +229,7 @@ namespace RenriTor.ExportRawDataTools.DataExport
                     resolution = list[i].resolution
                 };
                 context.RawDatas.InsertOnSubmit(raw);
-                if (progressCallback != null) progressCallback((int)((float)index / (float)count * 100));
+                if (progressCallback != null) progressCallback((int)((float)index / count * 100));
             }
             // Inserts for the window are sent together. If this fails, the exception ends the
             // whole migration, and earlier windows stay committed.
