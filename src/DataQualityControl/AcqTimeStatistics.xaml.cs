@@ -189,9 +189,8 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
             int dataCount = 0;
             int lowerCount = 0;
             int higherCount = 0;
-            TimeSpan spanTmp = new TimeSpan(end.Ticks).Subtract(new TimeSpan(start.Ticks));
             // Started hours, as many as the loop's slices: a range of 2 h 30 min gives 3.
-            int hourSpan = (int)Math.Ceiling(spanTmp.TotalHours);
+            int hourSpan = (int)Math.Ceiling((end - start).TotalHours);
             int progressCount = 0;
             LidarRawData data = null;
             // lastData carries over between hourly queries, so the interval that crosses an hour
@@ -202,15 +201,14 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
             // Queries hour by hour; the last slice ends at end.
             for (var t = start; t < end; t = t.AddHours(1))
             {
-                DateTime start1 = t;
-                DateTime end1 = t.AddHours(1) < end ? t.AddHours(1) : end;
-                this._client.Client.BeginQueryData(start1, end1);
+                DateTime sliceStart = t;
+                DateTime sliceEnd = t.AddHours(1) < end ? t.AddHours(1) : end;
+                this._client.Client.BeginQueryData(sliceStart, sliceEnd);
                 while ((data = this._client.Client.GetNextData()) != null)
                 {
                     if (lastData != null)
                     {
-                        spanTmp = new TimeSpan(data.AcquiredAt.Ticks);
-                        TimeSpan space = spanTmp.Subtract(new TimeSpan(lastData.AcquiredAt.Ticks));
+                        TimeSpan space = data.AcquiredAt - lastData.AcquiredAt;
                         // Same as space.TotalSeconds cut to milliseconds; for example, 3 min 2.5 s
                         // gives 182.5.
                         float acq = (space.Days * 24 * 60 * 60 + space.Hours * 60 * 60 + space.Minutes * 60 + space.Seconds) + space.Milliseconds / 1000.0f;
@@ -219,21 +217,21 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
                         if (acq > rangeMax)
                         {
                             higherCount++;
-                            // itm is local to this block, so each queued closure keeps its own
+                            // line is local to this block, so each queued closure keeps its own
                             // line of text.
-                            string itm = string.Format("{0}: {1}s \r\n", lastData.AcquiredAt.ToString("yyyyMMdd HH:mm"), acq);
+                            string line = string.Format("{0}: {1}s \r\n", lastData.AcquiredAt.ToString("yyyyMMdd HH:mm"), acq);
                             Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                Part_HigherAcqTime.AppendText(itm);
+                                Part_HigherAcqTime.AppendText(line);
                             }));
                         }
                         if (acq < rangeMin)
                         {
                             lowerCount++;
-                            string itm = string.Format("{0}: {1}s \r\n", lastData.AcquiredAt.ToString("yyyyMMdd HH:mm:ss.fff"), acq.ToString("f3"));
+                            string line = string.Format("{0}: {1}s \r\n", lastData.AcquiredAt.ToString("yyyyMMdd HH:mm:ss.fff"), acq.ToString("f3"));
                             Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                Part_LowerAcqTime.AppendText(itm);
+                                Part_LowerAcqTime.AppendText(line);
                             }));
                         }
 
@@ -249,8 +247,6 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
             // intervals, dataCount is 0 and the float division yields NaN instead of throwing.
             string statistics = string.Format("共计{2}条数据, 其中采集时间超上限{1}条, 超下限{0}条. 数据有效率为{3:P}", lowerCount, higherCount, dataCount, (dataCount - lowerCount - higherCount) / (float)dataCount);
             AppendOrUpdate(string.Empty, statistics);
-            data = null;
-            lastData = null;
         }
 
         void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -136,9 +136,9 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
                 // Each day always records 24 flags, index i being the hour from i to i+1.
                 for (int i = 0; i < 24; i++)
                 {
-                    DateTime start1 = t.AddHours(i);
-                    DateTime end1 = t.AddHours(i+1);
-                    this._client.Client.BeginQueryData(start1, end1);
+                    DateTime hourStart = t.AddHours(i);
+                    DateTime hourEnd = t.AddHours(i+1);
+                    this._client.Client.BeginQueryData(hourStart, hourEnd);
                     // Only the first record is fetched to test whether the hour has any data; the
                     // rest of the result is not read.
                     if (_client.Client.GetNextData() != null)
