@@ -45,27 +45,27 @@ namespace RenriTor.ExportRawDataTools
             set { SetValue(ScanTypeProperty, value); }
         }
         /// <summary>
-        /// Registered under the name "FileType". Changes are routed to OnFileTypeChanged, and
-        /// Heading is the default that matches the initially checked radio button.
+        /// Changes are routed to OnScanTypeChanged, and Heading is the default that matches the
+        /// initially checked radio button.
         /// </summary>
         public static readonly DependencyProperty ScanTypeProperty =
-            DependencyProperty.Register("FileType", typeof(EditScanType), typeof(EditDataDialog),
-            new UIPropertyMetadata(EditScanType.Heading, OnFileTypePropertyChanged));
+            DependencyProperty.Register("ScanType", typeof(EditScanType), typeof(EditDataDialog),
+            new UIPropertyMetadata(EditScanType.Heading, OnScanTypePropertyChanged));
 
-        private static void OnFileTypePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
+        private static void OnScanTypePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            ((EditDataDialog)sender).OnFileTypeChanged((EditScanType)args.NewValue);
+            ((EditDataDialog)sender).OnScanTypeChanged((EditScanType)args.NewValue);
         }
 
-        private void OnFileTypeChanged(EditScanType fileType)
+        private void OnScanTypeChanged(EditScanType scanType)
         {
-            UpdateUIByFileType(fileType);
+            UpdateUIByScanType(scanType);
         }
 
         /// <summary>
         /// Both scan types currently leave the UI unchanged.
         /// </summary>
-        private void UpdateUIByFileType(EditScanType type)
+        private void UpdateUIByScanType(EditScanType type)
         {
             switch (type)
             {
@@ -156,7 +156,6 @@ namespace RenriTor.ExportRawDataTools
 
                                 var dateCount = distinctDates.Count();
                                 var firstDate = distinctDates.FirstOrDefault();
-                                var lastDate = distinctDates.LastOrDefault();
 
                                 Dispatcher.BeginInvoke(new Action(() =>
                                 {
@@ -268,16 +267,16 @@ namespace RenriTor.ExportRawDataTools
                         // at start. For example, with start 0, step 10 and end 30 the readings get
                         // 0, 10, 20, 30, 0, 10 and so on. The sum is kept in float, so rounding
                         // builds up over long scans.
-                        var index = start;
+                        var angle = start;
                         switch(type)
                         {
                             case EditScanType.Heading:
                             {
                                 foreach (var raw in rawData )
                                 {
-                                    raw.Heading = index;
-                                    index = index + step;
-                                    if (index > end) index = start;
+                                    raw.Heading = angle;
+                                    angle = angle + step;
+                                    if (angle > end) angle = start;
                                 }
 
                                 dataContext.SubmitChanges();
@@ -287,9 +286,9 @@ namespace RenriTor.ExportRawDataTools
                             {
                                 foreach (var raw in rawData)
                                 {
-                                    raw.Pitch = index;
-                                    index = index + step;
-                                    if (index > end) index = start;
+                                    raw.Pitch = angle;
+                                    angle = angle + step;
+                                    if (angle > end) angle = start;
                                 }
 
                                 dataContext.SubmitChanges();

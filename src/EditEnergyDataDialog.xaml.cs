@@ -72,7 +72,6 @@ namespace RenriTor.ExportRawDataTools
                                 var dates = (from data in pmtData.ExportedRawData select data.AcquiredAt.Date).Distinct().OrderBy(date => date).ToArray();
                                 var dateCount = dates.Count();
                                 var firstDate = dates.FirstOrDefault();
-                                var lastDate = dates.LastOrDefault();
 
                                 this.Dispatcher.BeginInvoke(new Action(() => {
                                     txtDataFileInfo.Text = string.Format("{0} , {1} 天", firstDate.ToString("D"), dateCount);
