@@ -197,7 +197,7 @@ namespace RenriTor.ExportRawDataTools
 
         private void BtnConnect_Click(object sender, RoutedEventArgs e)
         {
-            if (_client.Connect() != AccessPMTResult.Success)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 MessageBox.Show("需要用户信息登录云端");
 
@@ -206,7 +206,7 @@ namespace RenriTor.ExportRawDataTools
 
             // The device ID is looked up here only to confirm the name. Export looks it up again
             // on its own.
-            var devID = this._client.Client.AccessPMTByDevName(RemoterName, 1);
+            var devID = this._client.Client.AccessPMTByDevName(RemoterName, (int)AuthorizationTypes.ReadUnitData);
 
             if (!devID.HasValue)
             {
@@ -226,7 +226,7 @@ namespace RenriTor.ExportRawDataTools
 
             // The connection is redone on every export, so an earlier Connect click is not
             // required.
-            if (_client.Connect() != AccessPMTResult.Success)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 _sbLog.AppendLine(string.Format("[{0}] 需要用户信息登录云端", DateTime.Now.ToString()));
 
@@ -235,7 +235,7 @@ namespace RenriTor.ExportRawDataTools
                 return;
             }
 
-            var devID = this._client.Client.AccessPMTByDevName(RemoterName, 1);
+            var devID = this._client.Client.AccessPMTByDevName(RemoterName, (int)AuthorizationTypes.ReadUnitData);
 
             if (!devID.HasValue)
             {
@@ -270,7 +270,7 @@ namespace RenriTor.ExportRawDataTools
 
             // The parameters are fetched on the UI thread before the worker starts and are passed
             // unchanged to every compute call.
-            var algrithemParams = this._client.Client.GetAlgrithmParam();
+            var algrithmParams = this._client.Client.GetAlgrithmParam();
 
             #region 准备工作
             //获取后台实例
@@ -345,14 +345,14 @@ namespace RenriTor.ExportRawDataTools
                     //导出数据
                     if (IsIntegratedFile)
                     {
-                        ExportDataWithCSV(devID.Value, algrithemParams, _start, _end, timeRValue, spatialValue, savedPath, (progress) =>
+                        ExportDataWithCSV(devID.Value, algrithmParams, _start, _end, timeRValue, spatialValue, savedPath, (progress) =>
                         {
                             bgWorker.ReportProgress(progress);
                         });
                     }
                     else
                     {
-                        ExportCalDataWithTXT(devID.Value, algrithemParams, _start, _end, timeRValue, spatialValue, savedPath, (progress) =>
+                        ExportCalDataWithTXT(devID.Value, algrithmParams, _start, _end, timeRValue, spatialValue, savedPath, (progress) =>
                         {
                             bgWorker.ReportProgress(progress);
                         });
@@ -404,16 +404,16 @@ namespace RenriTor.ExportRawDataTools
             //循环每一天
             for (DateTime d = start; d < end; d = d.Date.AddDays(1))
             {
-                DateTime tmpE = d.Date.AddDays(1);
+                DateTime dayEnd = d.Date.AddDays(1);
                 // Each window runs to the following midnight, so every window is one calendar day,
                 // and the last is cut at end. If end is not after start, the loop never runs and
                 // nothing is written.
-                if (tmpE > end)
+                if (dayEnd > end)
                 {
-                    tmpE = end;
+                    dayEnd = end;
                 }
                 //返回数据集合
-                List<PMTracer.Data.ComputedResult> computedInternalResults = LoadComputedData(algrithmParams, d, tmpE, config);
+                List<PMTracer.Data.ComputedResult> computedInternalResults = LoadComputedData(algrithmParams, d, dayEnd, config);
                 if (computedInternalResults.Count > 0)
                 {
                     foreach(var n in _algrithmArray)
@@ -645,13 +645,13 @@ namespace RenriTor.ExportRawDataTools
                     // The file name uses the _start and _end fields, not the range handed to
                     // ExportCalDataWithTXT. It matches the header files only while both come from
                     // the same click.
-                    string _path = string.Format("{0}\\{1}_{2}_{3}.{4}", path, txtDataTypeName, _start.ToString("yyyyMMddHHmmss"), _end.ToString("yyyyMMddHHmmss"), "txt");
+                    string txtPath = string.Format("{0}\\{1}_{2}_{3}.{4}", path, txtDataTypeName, _start.ToString("yyyyMMddHHmmss"), _end.ToString("yyyyMMddHHmmss"), "txt");
                     if (!string.IsNullOrEmpty(content))
                     {
                         // Appending relies on ExportCalDataWithTXT having already created this
                         // file with its column line. Each record adds one line of a timestamp
                         // followed by space-separated values.
-                        using (StreamWriter sw = new StreamWriter(_path, true))
+                        using (StreamWriter sw = new StreamWriter(txtPath, true))
                         {
                             sw.WriteLine(content);
                         }
@@ -760,7 +760,7 @@ namespace RenriTor.ExportRawDataTools
 
         private void WriteHeader(StreamWriter wt, DateTime acquiredAt, Guid acquiredFrom,
            double heading, double pitch,
-           double latitude, double longitude, double altitude, double enery, 
+           double latitude, double longitude, double altitude, double energy, 
            double temperature, double humidity, double laserTemp, double innerTemp, double innerHumidity, 
            double atom, int photon, float rainRate, float windDirection, float windSpeed, float dewTemp)
         {
@@ -782,7 +782,7 @@ namespace RenriTor.ExportRawDataTools
             wt.WriteLine(string.Format("Acquired at = {0}", acquiredAt.ToString()));
             wt.WriteLine(string.Format("Heading = {0:F1}", heading));
             wt.WriteLine(string.Format("Elevation = {0:F1}", pitch));
-            wt.WriteLine(string.Format("Energy = {0:F1}", enery));
+            wt.WriteLine(string.Format("Energy = {0:F1}", energy));
             wt.WriteLine(string.Format("Photon = {0:F0}", photon));
             wt.WriteLine(string.Format("Longitude = {0:F3}", longitude));
             wt.WriteLine(string.Format("Latitude = {0:F3}", latitude));
