@@ -221,7 +221,7 @@ namespace RenriTor.ExportRawDataTools
 
         private void BtnConnect_Click(object sender, RoutedEventArgs e)
         {
-            if (_client.Connect() != CommandResult.Success)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 MessageBox.Show("需要用户信息登录云端");
             }
@@ -229,7 +229,7 @@ namespace RenriTor.ExportRawDataTools
             {
                 // Resolves the device name to its ID. Null means the name is not in the device
                 // list on the cloud service.
-                var lucID = _client.Client.AccessPMTByDevName(this.RemoterName, 1);
+                var lucID = _client.Client.AccessPMTByDevName(this.RemoterName, (int)AuthorizationTypes.ReadUnitData);
                 if (lucID == null)
                 {
                     MessageBox.Show("设备名称不在列表中");
@@ -274,7 +274,7 @@ namespace RenriTor.ExportRawDataTools
 
             // The path is settled before connecting, so cancelling the folder or file chooser
             // returns before any cloud call.
-            if (_client.Connect() != CommandResult.Success)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 _sbLog.AppendLine(string.Format("[{0}] 需要用户信息登录云端", DateTime.Now.ToString()));
                 this._txtOutput.Text = _sbLog.ToString();
@@ -282,7 +282,7 @@ namespace RenriTor.ExportRawDataTools
             }
             // The connection and device lookup are repeated at export time, because Connect is not
             // kept from the Connect button.
-            var lucID = _client.Client.AccessPMTByDevName(this.RemoterName, 1);
+            var lucID = _client.Client.AccessPMTByDevName(this.RemoterName, (int)AuthorizationTypes.ReadUnitData);
             if (lucID == null)
             {
                 _sbLog.AppendLine(string.Format("[{0}] 设备名称不在列表中", DateTime.Now.ToString()));
@@ -301,7 +301,7 @@ namespace RenriTor.ExportRawDataTools
             DateTime start = this.dtpStart.SelectedDateTime.Value;
             DateTime end = this.dtpEnd.SelectedDateTime.Value;
             // Fetched once on the UI thread and shared by every record the worker exports.
-            var algrithemParams = (LidarWare.Tools.AlgrithmParams)_client.Client.GetAlgrithmParam();
+            var algrithmParams = _client.Client.GetAlgrithmParam();
             BackgroundWorker bgWorker = new BackgroundWorker()
             {
                 WorkerSupportsCancellation = true,
@@ -352,7 +352,7 @@ namespace RenriTor.ExportRawDataTools
                             this.AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据，文件类型：{1}，目录 \"{2}\"", DateTime.Now.ToString(), fileType, savedPath));
                             try
                             {
-                                this.ExportRawDataWithTXT(lucID.Value, algrithemParams, start, end, savedPath, fileType, (progress) =>
+                                this.ExportRawDataWithTXT(lucID.Value, algrithmParams, start, end, savedPath, fileType, (progress) =>
                                 {
                                     bgWorker.ReportProgress(progress);
                                 });
@@ -386,7 +386,7 @@ namespace RenriTor.ExportRawDataTools
                             this.AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据，文件类型：二进制，文件 \"{1}\"", DateTime.Now.ToString(), savedFileName));
                             try
                             {
-                                this.ExportRawData(lucID.Value, algrithemParams, start, end, savedFileName, comment, (progress) =>
+                                this.ExportRawData(lucID.Value, algrithmParams, start, end, savedFileName, comment, (progress) =>
                                 {
                                     bgWorker.ReportProgress(progress);
                                 });
@@ -420,7 +420,7 @@ namespace RenriTor.ExportRawDataTools
                             this.AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据，文件类型：{1}，目录 \"{2}\"", DateTime.Now.ToString(), fileType, savedPath));
                             try
                             {
-                                this.ExportRawDataByDate(lucID.Value, algrithemParams, start, end, savedPath, (progress) =>
+                                this.ExportRawDataByDate(lucID.Value, algrithmParams, start, end, savedPath, (progress) =>
                                 {
                                     bgWorker.ReportProgress(progress);
                                 });
@@ -454,7 +454,7 @@ namespace RenriTor.ExportRawDataTools
                             this.AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据，文件类型：{1}，目录 \"{2}\"", DateTime.Now.ToString(), fileType, savedPath));
                             try
                             {
-                                this.ExportRawDataAsBin(lucID.Value, algrithemParams, start, end, savedPath, fileType, (progress) =>
+                                this.ExportRawDataAsBin(lucID.Value, algrithmParams, start, end, savedPath, fileType, (progress) =>
                                 {
                                     bgWorker.ReportProgress(progress);
                                 });
@@ -489,7 +489,7 @@ namespace RenriTor.ExportRawDataTools
 
                             try
                             {
-                                this.ExportDataAsJson(lucID.Value, algrithemParams, start, end, savedPath, fileType, (progress) =>
+                                this.ExportDataAsJson(lucID.Value, algrithmParams, start, end, savedPath, fileType, (progress) =>
                                 {
                                     bgWorker.ReportProgress(progress);
                                 });
@@ -583,14 +583,14 @@ namespace RenriTor.ExportRawDataTools
                     d.Energy, d.Temperature, double.NaN,
                     double.NaN, double.NaN, double.NaN, double.NaN,
                     d.NumberOfPhoton, float.NaN, float.NaN, float.NaN, float.NaN,
-                    new LidarWare.Tools.Algrithm[] { (LidarWare.Tools.Algrithm)16384, (LidarWare.Tools.Algrithm)32768 },    //纯大气反演后向散射系数
+                    new LidarWare.Tools.Algrithm[] { LidarWare.Tools.Algrithm.NDA, LidarWare.Tools.Algrithm.NDB },    //纯大气反演后向散射系数
                     dt, 15);
 
                 idx++;
                 if (progressCallback!=null)
                 {
                     // Percent of records written. 3 of 8 gives (int)37.5 = 37.
-                    progressCallback((int)((float)idx/(float)data.Count*100));
+                    progressCallback((int)((float)idx / data.Count*100));
                 }
             }
         }
@@ -756,7 +756,7 @@ namespace RenriTor.ExportRawDataTools
                         {
                             // Percent of records written. 3 of 8 gives (int)37.5 = 37. Progress
                             // stays at 0 when no data is returned.
-                            progressCallback((int)((float)idx / (float)data.Count * 100));
+                            progressCallback((int)((float)idx / data.Count * 100));
                         }
                     }
                 }
@@ -934,7 +934,7 @@ namespace RenriTor.ExportRawDataTools
                         idx++;
                         if (progressCallback != null)
                         {
-                            progressCallback((int)((float)idx / (float)data.Count * 100));
+                            progressCallback((int)((float)idx / data.Count * 100));
                         }
                     }
                 }
@@ -978,7 +978,7 @@ namespace RenriTor.ExportRawDataTools
                 if (progressCallback != null)
                 {
                     // Progress restarts at 0 for each day chunk.
-                    progressCallback((int)0);
+                    progressCallback(0);
                 }
                 if (date.AddDays(1) >= end)
                     this._client.Client.BeginQueryData(date, end);
@@ -1027,7 +1027,7 @@ namespace RenriTor.ExportRawDataTools
                     idx++;
                     if (progressCallback != null)
                     {
-                        progressCallback((int)((float)idx / (float)data.Count * 100));
+                        progressCallback((int)((float)idx / data.Count * 100));
                     }
                 }
             }
@@ -1047,20 +1047,20 @@ namespace RenriTor.ExportRawDataTools
             int capacity = header + (length * 2);
             byte[] buffer = new byte[capacity];
 
-            var IsEnergyValidBytes = BitConverter.GetBytes((ushort)(0));
-            Array.Copy(IsEnergyValidBytes, 0, buffer, 14, IsEnergyValidBytes.Length);
+            var isEnergyValidBytes = BitConverter.GetBytes((ushort)(0));
+            Array.Copy(isEnergyValidBytes, 0, buffer, 14, isEnergyValidBytes.Length);
 
-            var RecordMode = BitConverter.GetBytes((ushort)(1));
-            Array.Copy(RecordMode, 0, buffer, 16, RecordMode.Length);
+            var recordMode = BitConverter.GetBytes((ushort)(1));
+            Array.Copy(recordMode, 0, buffer, 16, recordMode.Length);
 
-            // The site code must be one letter followed by digits, as DecodeSiteID expects.
-            var siteID = DecodeSiteID(site);
+            // The site code must be one letter followed by digits, as EncodeSiteID expects.
+            var siteID = EncodeSiteID(site);
             Array.Copy(siteID, 0, buffer, 18, siteID.Length);
 
-            var longitude = DecodeValue(data.Location.Longitude);
+            var longitude = EncodeValue(data.Location.Longitude);
             Array.Copy(longitude, 0, buffer, 22, longitude.Length);
 
-            var latitude = DecodeValue(data.Location.Latitude);
+            var latitude = EncodeValue(data.Location.Latitude);
             Array.Copy(latitude, 0, buffer, 24, latitude.Length);
 
             var altitude = BitConverter.GetBytes((ushort)data.Location.Altitude);
@@ -1069,21 +1069,21 @@ namespace RenriTor.ExportRawDataTools
             var dataType = BitConverter.GetBytes((ushort)(1));
             Array.Copy(dataType, 0, buffer, 30, dataType.Length);
 
-            var mcaStartTime = BitConverter.GetBytes(DecodeTime(data.AcquiredAt));
+            var mcaStartTime = BitConverter.GetBytes(EncodeTime(data.AcquiredAt));
             Array.Copy(mcaStartTime, 0, buffer, 32, mcaStartTime.Length);
 
-            // The end time is taken as acquisition time plus one minute. DecodeTime wraps at
+            // The end time is taken as acquisition time plus one minute. EncodeTime wraps at
             // midnight, so a record at 23:59:30 gets an end value smaller than its start.
-            var mcaEndTime = BitConverter.GetBytes(DecodeTime(data.AcquiredAt.AddMinutes(1)));
+            var mcaEndTime = BitConverter.GetBytes(EncodeTime(data.AcquiredAt.AddMinutes(1)));
             Array.Copy(mcaEndTime, 0, buffer, 36, mcaEndTime.Length);
 
-            var julianClk = BitConverter.GetBytes(DecodeJulianDate(data.AcquiredAt));
+            var julianClk = BitConverter.GetBytes(EncodeJulianDate(data.AcquiredAt));
             Array.Copy(julianClk, 0, buffer, 40, julianClk.Length);
 
-            var pitch = DecodeValue(data.Pitch);
+            var pitch = EncodeValue(data.Pitch);
             Array.Copy(pitch, 0, buffer, 42, pitch.Length);
 
-            var heading = DecodeValue(data.Heading);
+            var heading = EncodeValue(data.Heading);
             Array.Copy(heading, 0, buffer, 44, heading.Length);
 
             var laserWaveLength = BitConverter.GetBytes((ushort)waveLength);
@@ -1193,7 +1193,6 @@ namespace RenriTor.ExportRawDataTools
 
             var dateStart = start;
             var dateEnd = DateTime.MinValue;
-            var initDate = DateTime.MinValue;
             // dateEnd becomes the next chunk's start. Because dateEnd can be extended to the end
             // of the last scan or sailing, the following chunk begins where that one finished and
             // does not restart at the one-day mark.
@@ -1202,18 +1201,16 @@ namespace RenriTor.ExportRawDataTools
                 if (progressCallback != null)
                 {
                     // Progress restarts at 0 for each chunk.
-                    progressCallback((int)0);
+                    progressCallback(0);
                 }
 
-
-                initDate = dateStart;
                 if (dateStart.AddDays(1) >= end)
                     dateEnd = end;
                 else
                     dateEnd = dateStart.AddDays(1);
 
-                var scans = this._client.Client.GetScans(initDate, dateEnd);
-                var sailings = this._client.Client.GetSailing(initDate, dateEnd);
+                var scans = this._client.Client.GetScans(dateStart, dateEnd);
+                var sailings = this._client.Client.GetSailing(dateStart, dateEnd);
                 if (scans != null && scans.Length > 0)
                 {
                     var sortScans = scans.OrderBy(sc => sc.StartAt);
@@ -1237,19 +1234,19 @@ namespace RenriTor.ExportRawDataTools
                 // every record and names each one by the run it belongs to.
                 if (this.Type == ExportDataType.Scan)
                 {
-                    this.ProcessScanDatasForJson(algrithmParams, initDate, dateEnd, path, progressCallback);
+                    this.ProcessScanDatasForJson(algrithmParams, dateStart, dateEnd, path, progressCallback);
                 }
                 else if (this.Type == ExportDataType.Sailing)
                 {
-                    this.ProcessSailingDatasForJson(algrithmParams, initDate, dateEnd, path, progressCallback);
+                    this.ProcessSailingDatasForJson(algrithmParams, dateStart, dateEnd, path, progressCallback);
                 }
                 else if (this.Type == ExportDataType.Fixed)
                 {
-                    this.ProcessFixedDatasForJson(algrithmParams, initDate, dateEnd, path, progressCallback);
+                    this.ProcessFixedDatasForJson(algrithmParams, dateStart, dateEnd, path, progressCallback);
                 }
                 else
                 {
-                    this.ProcessAllDatasForJson(algrithmParams, initDate, dateEnd, path, progressCallback);
+                    this.ProcessAllDatasForJson(algrithmParams, dateStart, dateEnd, path, progressCallback);
                 }
             }
         }
@@ -1294,7 +1291,7 @@ namespace RenriTor.ExportRawDataTools
                 idx++;
                 if (progressCallback != null)
                 {
-                    progressCallback((int)((float)idx / (float)data.Count * 100));
+                    progressCallback((int)((float)idx / data.Count * 100));
                 }
             }
         }
@@ -1336,7 +1333,7 @@ namespace RenriTor.ExportRawDataTools
                 idx++;
                 if (progressCallback != null)
                 {
-                    progressCallback((int)((float)idx / (float)data.Count * 100));
+                    progressCallback((int)((float)idx / data.Count * 100));
                 }
             }
         }
@@ -1381,7 +1378,7 @@ namespace RenriTor.ExportRawDataTools
                         idx++;
                         if (progressCallback != null)
                         {
-                            progressCallback((int)((float)idx / (float)data.Count * 100));
+                            progressCallback((int)((float)idx / data.Count * 100));
                         }
                     }
                 }
@@ -1429,7 +1426,7 @@ namespace RenriTor.ExportRawDataTools
                         idx++;
                         if (progressCallback != null)
                         {
-                            progressCallback((int)((float)idx / (float)data.Count * 100));
+                            progressCallback((int)((float)idx / data.Count * 100));
                         }
                     }
                 }
@@ -1737,13 +1734,13 @@ namespace RenriTor.ExportRawDataTools
         }
 
         //Caculate Julian date from 1970/1/1 00:00:00
-        private int DecodeJulianDate(DateTime dt)
+        private int EncodeJulianDate(DateTime dt)
         {
             return (dt - new DateTime(1970, 1, 1)).Days;
         }
 
         //Caculate thr siteID that can be recognized by the data center
-        private byte[] DecodeSiteID(string siteID)
+        private byte[] EncodeSiteID(string siteID)
         {
             byte[] result = new byte[4];
             result[0] = 0x20;
@@ -1756,7 +1753,7 @@ namespace RenriTor.ExportRawDataTools
         }
 
         //Caculate seconds from 00:00:00
-        private int DecodeTime(DateTime dt)
+        private int EncodeTime(DateTime dt)
         {
             return dt.Hour * 3600 + dt.Minute * 60 + dt.Second;
         }
@@ -1765,7 +1762,7 @@ namespace RenriTor.ExportRawDataTools
         /// Scales by 8 / 0.0439453125 and truncates to ushort. 90 gives 2048 * 8 = 16384. Negative
         /// inputs and results above 65535 do not fit a ushort.
         /// </summary>
-        private byte[] DecodeValue(float val)
+        private byte[] EncodeValue(float val)
         {
             float value = val / 0.0439453125f * 8;
             return BitConverter.GetBytes((ushort)value);
