@@ -49,7 +49,7 @@ namespace RenriTor.ExportRawDataTools.DataExport
 
         private void btnConnect_Click(object sender, RoutedEventArgs e)
         {
-            if (_client.Connect() != 0)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 MessageBox.Show("需要用户信息登录云端");
                 return;
@@ -82,7 +82,7 @@ namespace RenriTor.ExportRawDataTools.DataExport
             _txtOutput.Text = string.Empty;
             _sbLog.Clear();
 
-            if (_client.Connect() != 0)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 _sbLog.AppendLine(string.Format("[{0}] 需要用户信息登录云端", DateTime.Now.ToString()));
                 _txtOutput.Text = _sbLog.ToString();

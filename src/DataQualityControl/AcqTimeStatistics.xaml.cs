@@ -80,7 +80,7 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
         private void btnConnect_Click(object sender, RoutedEventArgs e)
         {
             // Connect and device lookup run on the UI thread and block it until the cloud answers.
-            if (_client.Connect() != 0)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 MessageBox.Show("需要用户信息登录云端");
                 return;
@@ -102,7 +102,7 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
         {
             // The same checks run again here because a successful earlier connection test is not
             // remembered.
-            if (_client.Connect() != 0)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 _sbLog.AppendLine(string.Format("[{0}] 需要用户信息登录云端", DateTime.Now.ToString()));
                 _txtOutput.Text = _sbLog.ToString();

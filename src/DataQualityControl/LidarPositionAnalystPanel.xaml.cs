@@ -39,7 +39,7 @@ namespace RenriTor.ExportRawDataTools.DataQualityControl
         /// </summary>
         private bool ConnectDevice()
         {
-            if (_client.Connect() != 0)
+            if (_client.Connect() != MXReturnValue.SUCCESSFUL)
             {
                 MessageBox.Show("需要用户信息登录云端");
                 return false;

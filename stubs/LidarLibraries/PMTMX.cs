@@ -16,16 +16,6 @@ namespace PMTMX
         public const int SUCCESSFUL = 0;
     }
 
-    public static class CommandResult
-    {
-        public const int Success = 0;
-    }
-
-    public static class AccessPMTResult
-    {
-        public const int Success = 0;
-    }
-
     public enum AuthorizationTypes
     {
         ReadUnitData = 1,
