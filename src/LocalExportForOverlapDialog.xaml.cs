@@ -75,7 +75,7 @@ namespace RenriTor.ExportRawDataTools
             Proxy.Instance.URLString = RemoterName;
             XError error = Proxy.Instance.Connect();
 
-            if (error != XError.None)
+            if (error != XError.Success)
                 MessageBox.Show("设备名称不在列表中");
             else
                 MessageBox.Show("设备连接成功");
@@ -105,7 +105,7 @@ namespace RenriTor.ExportRawDataTools
             Proxy.Instance.URLString = RemoterName;
             XError error = Proxy.Instance.Connect();
 
-            if (error != XError.None)
+            if (error != XError.Success)
                 MessageBox.Show("设备名称不在列表中");
             else
             {

@@ -30,7 +30,7 @@ namespace PMTracerRemoter
                 return XError.ConnectFailed;
             ID = id.Value;
             AlgrithmParams = _source.AlgrithmParams;
-            return XError.None;
+            return XError.Success;
         }
 
         /// <summary>Starts reading the records from start up to end.</summary>

@@ -140,8 +140,7 @@ namespace LidarWare.Tools
 
     public enum XError
     {
-        None = 0,
-        Success = None,
+        Success = 0,
         ConnectFailed = 1,
     }
 
