@@ -60,7 +60,7 @@ namespace RenriTor.ExportRawDataTools
             {
                 // Only checks that the device name is known; btnExport_Click looks the ID up again
                 // itself.
-                Guid? lucID = _client.Client.AccessPMTByDevName(RemoterName, 1);
+                Guid? lucID = _client.Client.AccessPMTByDevName(RemoterName, (int)PMTMX.AuthorizationTypes.ReadUnitData);
                 if (!lucID.HasValue)
                 {
                     System.Windows.MessageBox.Show("设备名称不在列表中");
@@ -103,7 +103,7 @@ namespace RenriTor.ExportRawDataTools
                 return;
             }
 
-            Guid? lucID = _client.Client.AccessPMTByDevName(RemoterName, 1);
+            Guid? lucID = _client.Client.AccessPMTByDevName(RemoterName, (int)PMTMX.AuthorizationTypes.ReadUnitData);
             if (!lucID.HasValue)
             {
                 System.Windows.MessageBox.Show("设备名称不在列表中");
@@ -150,15 +150,15 @@ namespace RenriTor.ExportRawDataTools
                 _client.Client.BeginQueryData( start, end);
 
                 //准备数据
-                LidarWare.Tools.LidarRawData Lidar;
-                List<LidarWare.Tools.LidarRawData> DatasetRead = new List<LidarWare.Tools.LidarRawData>();
+                LidarWare.Tools.LidarRawData lidar;
+                List<LidarWare.Tools.LidarRawData> datasetRead = new List<LidarWare.Tools.LidarRawData>();
                 string oldStr = string.Empty;
                 int sum = 0;
                 // The download loop ends at the first null returned by GetNextData.
-                while ((Lidar = _client.Client.GetNextData()) != null)
+                while ((lidar = _client.Client.GetNextData()) != null)
                 {
                     sum++;
-                    DatasetRead.Add(Lidar);
+                    datasetRead.Add(lidar);
                     string newStr = "正在下载数据: " + sum;
                     // The first counter line is appended and later ones replace it, so the log
                     // shows a single running count.
@@ -169,7 +169,7 @@ namespace RenriTor.ExportRawDataTools
                 // Progress covers only the file-writing phase. During the download the bar stays
                 // at 0.
                 int proCount = 0;
-                foreach (var datumRead in DatasetRead)
+                foreach (var datumRead in datasetRead)
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -298,7 +298,7 @@ namespace RenriTor.ExportRawDataTools
                     ++proCount;
                     // Percent of records written, truncated; for example, 3 of 8 gives 37. The
                     // loop body only runs when the list is non-empty, so Count is never zero here.
-                    bgWorker.ReportProgress((int)((float)proCount / (float)DatasetRead.Count * 100));
+                    bgWorker.ReportProgress((int)((float)proCount / datasetRead.Count * 100));
                 }
             };
 
@@ -327,7 +327,7 @@ namespace RenriTor.ExportRawDataTools
         private void bgWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             // Runs on the UI thread because the worker was started from it.
-            progressBar.Value = (double)e.ProgressPercentage;
+            progressBar.Value = e.ProgressPercentage;
         }
 
         /// <summary>

@@ -56,7 +56,6 @@ namespace RenriTor.ExportRawDataTools
 
             if (fileDialog.ShowDialog() == WinForms.DialogResult.OK)
             {
-                TextBlock txtTitle = this.Template.FindName("txtTitle", this) as TextBlock;
                 // Setting the path also updates the bound TextBox, and the file is then checked at
                 // once.
                 this.ImportPath = fileDialog.FileName;
@@ -107,8 +106,6 @@ namespace RenriTor.ExportRawDataTools
                                         // The scan count is the only figure reported from the scan
                                         // table.
                                         int countOfScan = dataCtx.ScanInfo.Count();
-                                        IQueryable<DateTime> lst = dataCtx.ScanInfo.OrderBy(scan => scan.StartAt.Date).Select(
-                                                                    scan => scan.StartAt.Date).Distinct();
                                         this.AppendOrUpdate(string.Empty, string.Format("[{0}] {1} 个扫描记录 ", DateTime.Now.ToString(), countOfScan));
                                     }
                                     else

@@ -58,18 +58,18 @@ namespace RenriTor.ExportRawDataTools
         public LocalExportDataDialog()
         {
             InitializeComponent();
-            var NDACheckBox = new CheckBox();
-            NDACheckBox.Content = ExportFileBuilderEx.GetDataTypeAbbreviationName(Algrithm.NDA);
-            NDACheckBox.HorizontalContentAlignment = HorizontalAlignment.Center;
-            NDACheckBox.Tag = Algrithm.NDA;
-            NDACheckBox.IsChecked = ((int)Algrithm.NDA & (int)SelectedAlgorithms) != 0;
-            ltvAlgorithems.Items.Add(NDACheckBox);
-            var NDBCheckBox = new CheckBox();
-            NDBCheckBox.Content = ExportFileBuilderEx.GetDataTypeAbbreviationName(Algrithm.NDB);
-            NDBCheckBox.HorizontalContentAlignment = HorizontalAlignment.Center;
-            NDBCheckBox.Tag = Algrithm.NDB;
-            NDBCheckBox.IsChecked = ((int)Algrithm.NDB & (int)SelectedAlgorithms) != 0;
-            ltvAlgorithems.Items.Add(NDBCheckBox);
+            var ndaCheckBox = new CheckBox();
+            ndaCheckBox.Content = ExportFileBuilderEx.GetDataTypeAbbreviationName(Algrithm.NDA);
+            ndaCheckBox.HorizontalContentAlignment = HorizontalAlignment.Center;
+            ndaCheckBox.Tag = Algrithm.NDA;
+            ndaCheckBox.IsChecked = (Algrithm.NDA & SelectedAlgorithms) != 0;
+            ltvAlgorithems.Items.Add(ndaCheckBox);
+            var ndbCheckBox = new CheckBox();
+            ndbCheckBox.Content = ExportFileBuilderEx.GetDataTypeAbbreviationName(Algrithm.NDB);
+            ndbCheckBox.HorizontalContentAlignment = HorizontalAlignment.Center;
+            ndbCheckBox.Tag = Algrithm.NDB;
+            ndbCheckBox.IsChecked = (Algrithm.NDB & SelectedAlgorithms) != 0;
+            ltvAlgorithems.Items.Add(ndbCheckBox);
 
             UpdateUIByFileType(FileType);
         }
@@ -256,7 +256,7 @@ namespace RenriTor.ExportRawDataTools
 
             // The parameters are read on the UI thread before the worker starts, so the background
             // work uses the values current at the moment of the click.
-            var algrithemParams = Proxy.Instance.AlgrithmParams;
+            var algrithmParams = Proxy.Instance.AlgrithmParams;
 
             BackgroundWorker bgWorker = new BackgroundWorker();
             bgWorker.WorkerSupportsCancellation = true;
@@ -316,7 +316,7 @@ namespace RenriTor.ExportRawDataTools
                         AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据，文件类型：{1}，目录 \"{2}\"", DateTime.Now.ToString(), fileType.ToString(), savedPath));
                         try
                         {
-                            ExportRawDataWithTXT(Proxy.Instance.ID, algrithemParams, start, end, savedPath, fileType, selectedAlgorithms, (progress) => { bgWorker.ReportProgress(progress); });
+                            ExportRawDataWithTXT(Proxy.Instance.ID, algrithmParams, start, end, savedPath, fileType, selectedAlgorithms, (progress) => { bgWorker.ReportProgress(progress); });
                         }
                         catch (Exception ex)
                         {
@@ -347,7 +347,7 @@ namespace RenriTor.ExportRawDataTools
                         AppendOrUpdate(string.Empty, string.Format("[{0}] 导出数据，文件类型：二进制，文件 \"{1}\"", DateTime.Now.ToString(), savedFileName));
                         try
                         {
-                            ExportRawData(Proxy.Instance.ID, algrithemParams, start, end, savedFileName, comment, (progress) => { bgWorker.ReportProgress(progress); });
+                            ExportRawData(Proxy.Instance.ID, algrithmParams, start, end, savedFileName, comment, (progress) => { bgWorker.ReportProgress(progress); });
                         }
                         catch (Exception ex)
                         {
@@ -529,9 +529,9 @@ namespace RenriTor.ExportRawDataTools
                     {
                         // The earliest scan start comes from this ordering, the latest end from
                         // all scans.
-                        var _ssc = scans.OrderBy(sc => sc.StartAt);
-                        DateTime mins = _ssc.First().StartAt;
-                        DateTime maxs = _ssc.Max(sc => sc.EndAt);
+                        var sortScans = scans.OrderBy(sc => sc.StartAt);
+                        DateTime mins = sortScans.First().StartAt;
+                        DateTime maxs = sortScans.Max(sc => sc.EndAt);
 
                         if (mins < s) s = mins;
                         if (maxs > e) e = maxs;

@@ -217,7 +217,7 @@ namespace RenriTor.ExportRawDataTools
                 }
                 processedCounter++;
                 if (progressCallback != null)
-                    progressCallback((int)((float)processedCounter/(float)filePaths.Length * 100));
+                    progressCallback((int)((float)processedCounter / filePaths.Length * 100));
             }
             AppendOrUpdate(string.Empty,
                 string.Format("源文件夹中包含{0}个符合要求的bin文件", rawDataSet.Count));

@@ -90,8 +90,8 @@ namespace RenriTor.ExportRawDataTools
                             // Files are processed in listing order. The first file that returns
                             // false stops the rest, and files already imported stay in the
                             // database.
-                            bool isSuccssful = Import(file, devName);
-                            if (!isSuccssful)
+                            bool isSuccessful = Import(file, devName);
+                            if (!isSuccessful)
                             {
                                 break;
                             }
@@ -115,7 +115,7 @@ namespace RenriTor.ExportRawDataTools
         /// </summary>
         private bool Import(string file, string devName)
         {
-            bool isSuccssful = false;
+            bool isSuccessful = false;
             SqlCeConnectionStringBuilder ceConnStrBld = new SqlCeConnectionStringBuilder 
             { 
                 DataSource = file
@@ -125,20 +125,20 @@ namespace RenriTor.ExportRawDataTools
             {
                 using (SqlCeConnection conn = new SqlCeConnection(ceConnStrBld.ConnectionString))
                 {
-                    using (var eDF = new ImportExportDataFile(conn))
+                    using (var dataFile = new ImportExportDataFile(conn))
                     {
-                        if (eDF.DatabaseExists())
+                        if (dataFile.DatabaseExists())
                         {
                             // Expects at most one device row. More than one throws, and the
                             // exception ends the whole batch in BtnTransfer_Click.
-                            var device = eDF.DeviceInfo.SingleOrDefault();
+                            var device = dataFile.DeviceInfo.SingleOrDefault();
                             if (device != null)
                             {
                                 // The chosen device name is used as the SQL Server host.
                                 string strConn = string.Format("Data Source={0};Initial Catalog=LidarWareDB;Integrated Security=True", devName);
                                 using (var context = new tbl_dataDataContext(strConn))
                                 {
-                                    var raws = eDF.ExportedRawData.OrderBy(raw=>raw.AcquiredAt);
+                                    var raws = dataFile.ExportedRawData.OrderBy(raw=>raw.AcquiredAt);
                                     if (raws != null)
                                     {
                                         int index = 0;
@@ -192,24 +192,24 @@ namespace RenriTor.ExportRawDataTools
                                         this.AppendOrUpdate(string.Empty, newInfo);
                                     }
                                 }
-                                isSuccssful = true;
+                                isSuccessful = true;
                             }
                             else
                             {
                                 this.AppendOrUpdate(string.Empty, string.Format("[{0}] 无法找到设备信息，请重新选择文件", DateTime.Now.ToString())); 
-                                isSuccssful = false;
+                                isSuccessful = false;
                             }
                         }
                         else
                         {
                             this.AppendOrUpdate(string.Empty, string.Format("[{0}] 不是有效的数据文件，请重新选择文件",DateTime.Now.ToString())); 
-                            isSuccssful = false;
+                            isSuccessful = false;
                         }
                     }
                     conn.Dispose();
                 }
             }
-            return isSuccssful;
+            return isSuccessful;
         }
 
         /// <summary>
