@@ -400,7 +400,6 @@ namespace RenriTor.ExportRawDataTools
             // Logout runs whatever the dialog returned. Only the label keeps the user name
             // afterwards.
             mxClient.Logout();
-            mxClient = null;
         }
     }
 }
